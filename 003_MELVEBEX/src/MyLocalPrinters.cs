@@ -15,123 +15,35 @@ using System.Drawing.Printing;
 
 namespace MELVEBEX
 {
-    public class MyLocalPrinters : CommandComboBox
+    public partial class MyLocalPrinters : CommandComboBox
     {
-        public static string[] InstalledPrinters
-        {
-            get
-            {
-                // Each call builds a new array, so callers can sort or change it freely, and it is
-                // empty when no printers are installed; the case-insensitive sort fixes the order
-                // within each priority group in the constructor.
-                var printers = PrinterSettings.InstalledPrinters;
-                string[] printerNames = new string[printers.Count];
-                printers.CopyTo(printerNames, 0);
-                Array.Sort(printerNames, new System.Collections.CaseInsensitiveComparer());
-                return printerNames;
-            }
-        }
-
-        public static PrintQueue GetPrintQueue(string printerName)
-        {
-            // Any failure, for example an unknown printer name, is caught and returns null, so
-            // callers must check for null.
-            try
-            {
-                using (var printServer = new LocalPrintServer())
-                {
-                    return new PrintQueue(printServer, printerName);
-                }
-            }
-            catch
-            {
-                return null;
-            }
-        }
-
-        public static bool IsIniPrinter(string printerName)
-        {
-            if (string.IsNullOrEmpty(printerName))
-            {
-                return false;
-            }
-            // The check is a case-insensitive substring test, so any name that contains either
-            // model string counts, whatever text comes before or after it.
-            return printerName.IndexOf("KP100", StringComparison.OrdinalIgnoreCase) >= 0
-                || printerName.IndexOf("KP4300", StringComparison.OrdinalIgnoreCase) >= 0;
-        }
-
-        public static string GetIniPrinterIniFile(string printerName)
-        {
-            if (!IsIniPrinter(printerName))
-            {
-                return string.Empty;
-            }
-            // The path is GetSafePath of the Windows folder, then Temp\, then the printer name as
-            // given and .ini; a non-INI printer gets an empty string, not null.
-            return Beldator.Utilities.FileName.GetSafePath(Environment.GetFolderPath(Environment.SpecialFolder.Windows)) + @"Temp\" + printerName + ".ini";
-        }
-
-        public static bool IsPrtDataPrinter(string printerName)
-        {
-            // A zero handle means the printer could not be opened and is reported as false; the
-            // handle is closed only after the driver check is finished.
-            var hPrinter = MyPrinterSetting.OpenPrinter(printerName);
-            if (hPrinter == IntPtr.Zero)
-            {
-                return false;
-            }
-            bool result = IsPrtDataPrinter(hPrinter);
-            MyPrinterSetting.ClosePrinter(hPrinter);
-            return result;
-        }
-
-        public static bool IsPrtDataPrinter(IntPtr hPrinter)
-        {
-            if (hPrinter == IntPtr.Zero)
-            {
-                return false;
-            }
-            var driverInfo = MyPrinterSetting.GetDriverInfo6(hPrinter);
-            // A driver with no name is rejected before the hardware ID and manufacturer are
-            // checked; either field containing the vendor string is enough for true.
-            if (string.IsNullOrEmpty(driverInfo.pName))
-            {
-                return false;
-            }
-            if (!string.IsNullOrEmpty(driverInfo.pszHardwareID) && driverInfo.pszHardwareID.IndexOf("BeldatorTech", StringComparison.OrdinalIgnoreCase) >= 0)
-            {
-                return true;
-            }
-            if (!string.IsNullOrEmpty(driverInfo.pszMfgName) && driverInfo.pszMfgName.IndexOf("BeldatorTech", StringComparison.OrdinalIgnoreCase) >= 0)
-            {
-                return true;
-            }
-            return false;
-        }
-
         public MyLocalPrinters()
         {
             var printerNames = InstalledPrinters;
             if ((printerNames != null) && (printerNames.Count() > 0))
             {
-                // Ranks are 9 for a vendor name, 8 for a matching driver, 6 for the INI models, 5
+                // Ranks are 9 for BrimeVio names, 8 for the other vendor names, 7 for a matching driver, 6 for the INI models, 5
                 // for KP followed by a digit 1 to 9, then 4, 3 and 2 for further name substrings,
                 // and 1 for everything else. Only printers not matched by name get the driver
                 // check, which opens each of them once.
                 byte[] priority = new byte[printerNames.Count()];
                 for (int i = 0; i < priority.Count(); i++)
                 {
-                    if ((printerNames[i].IndexOf("Beldator", StringComparison.OrdinalIgnoreCase) >= 0)
-                        || (printerNames[i].IndexOf("BeldatorTech", StringComparison.OrdinalIgnoreCase) >= 0)
-                        || (printerNames[i].IndexOf("Zaldanix", StringComparison.OrdinalIgnoreCase) >= 0)
-                        || (printerNames[i].IndexOf("ZaldanixTech", StringComparison.OrdinalIgnoreCase) >= 0))
+                    if (printerNames[i].IndexOf("BrimeVio", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         priority[i] = 9;
                     }
-                    else if (IsPrtDataPrinter(printerNames[i]) == true)
+                    else if ((printerNames[i].IndexOf("Beldator", StringComparison.OrdinalIgnoreCase) >= 0)
+                        || (printerNames[i].IndexOf("BeldatorTech", StringComparison.OrdinalIgnoreCase) >= 0)
+                        || (printerNames[i].IndexOf("Zaldanix", StringComparison.OrdinalIgnoreCase) >= 0)
+                        || (printerNames[i].IndexOf("ZaldanixTech", StringComparison.OrdinalIgnoreCase) >= 0)
+                        || (printerNames[i].IndexOf("RalveRia", StringComparison.OrdinalIgnoreCase) >= 0))
                     {
                         priority[i] = 8;
+                    }
+                    else if (IsPrtDataPrinter(printerNames[i]) == true)
+                    {
+                        priority[i] = 7;
                     }
                     else if ((printerNames[i].IndexOf("KP100", StringComparison.OrdinalIgnoreCase) >= 0)
                         || (printerNames[i].IndexOf("KP4300", StringComparison.OrdinalIgnoreCase) >= 0))
@@ -195,53 +107,6 @@ namespace MELVEBEX
                         this.SelectedIndex = 0;
                     }
                 }
-            }
-        }
-
-        public string SelectedPrinter
-        {
-            get
-            {
-                if (this.SelectedIndex >= 0)
-                {
-                    return this.Items[this.SelectedIndex] as string;
-                }
-                else
-                {
-                    return string.Empty;
-                }
-            }
-            set
-            {
-                // Null or empty clears the selection.
-                if (string.IsNullOrEmpty(value))
-                {
-                    this.SelectedIndex = -1;
-                    return;
-                }
-                for (int i = 0; i < this.Items.Count; i++)
-                {
-                    string printerName = this.Items[i] as string;
-                    if (printerName.Equals(value, StringComparison.OrdinalIgnoreCase))
-                    {
-                        this.SelectedIndex = i;
-                        return;
-                    }
-                }
-                // When no name matches exactly, a prefix match in either direction is accepted, so
-                // the value Label selects the item Label Copy 1. The first such item wins, and the
-                // selection is cleared if nothing matches.
-                for (int i = 0; i < this.Items.Count; i++)
-                {
-                    string printerName = this.Items[i] as string;
-                    if (printerName.StartsWith(value, StringComparison.OrdinalIgnoreCase)
-                        || value.StartsWith(printerName, StringComparison.OrdinalIgnoreCase))
-                    {
-                        this.SelectedIndex = i;
-                        return;
-                    }
-                }
-                this.SelectedIndex = -1;
             }
         }
     }

@@ -12,7 +12,6 @@ using System.Windows.Controls.Primitives;
 using Microsoft.Win32;
 using MELVEBEX.Objects;
 using Beldator.Helpers;
-using Beldator.CFSW;
 using Milelix.PixelAlignControl;
 
 namespace MELVEBEX

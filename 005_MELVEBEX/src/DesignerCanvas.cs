@@ -14,11 +14,8 @@ using System.IO;
 using System.Windows.Threading;
 using Microsoft.Win32;
 
-using Beldator.Windows.Forms;
 using Beldator.Helpers;
 using Beldator.Utilities;
-using Beldator.Windows.Adorners;
-using Beldator.Windows.Controls;
 using MELVEBEX.Objects;
 
 using Milelix.PixelAlignControl;

@@ -12,7 +12,7 @@ namespace MELVEBEX
 	/// Combo box of installed printers that starts with the vendor's printers listed first and one
 	/// of them selected.
 	/// </summary>
-	public class MyLocalPrinters : CommandComboBox
+	public partial class MyLocalPrinters : CommandComboBox
 	{
 
 		/// <summary>
@@ -144,74 +144,15 @@ namespace MELVEBEX
 				di6.pszMfgName.IndexOf("RalveRia", StringComparison.OrdinalIgnoreCase) >= 0)
 				return true;
 
+			if (!string.IsNullOrEmpty(di6.pszHardwareID) &&
+				di6.pszHardwareID.IndexOf("BeldatorTech", StringComparison.OrdinalIgnoreCase) >= 0)
+				return true;
+
+			if (!string.IsNullOrEmpty(di6.pszMfgName) &&
+				di6.pszMfgName.IndexOf("BeldatorTech", StringComparison.OrdinalIgnoreCase) >= 0)
+				return true;
+
 			return false;
-		}
-
-		public MyLocalPrinters()
-		{
-			String[] names = InstalledPrinters;
-			if(names != null && names.Count() > 0)
-			{
-				byte[] bs = new byte[names.Count()];
-
-				// Rank each printer: 8 for BrimeVio names, 5 for Beldator or RalveRia names, 4 for
-				// other printer-data drivers, 1 for the rest.
-				for(int i = 0 ; i < bs.Count() ; i ++)
-				{
-					if(names[i].IndexOf("BrimeVio", StringComparison.OrdinalIgnoreCase) >= 0)
-					{
-						bs[i] = 8 ;
-					}
-					else if( (names[i].IndexOf("Beldator", StringComparison.OrdinalIgnoreCase) >= 0) ||
-						(names[i].IndexOf("RalveRia", StringComparison.OrdinalIgnoreCase) >= 0) )
-					{
-						bs[i] = 5 ;
-					}
-					else if(IsPrtDataPrinter(names[i]))
-					{
-						bs[i] = 4 ;
-					}
-					else
-					{
-						bs[i] = 1 ;
-					}
-				}
-
-				// Adds printers from highest rank to lowest, keeping alphabetical order within a
-				// rank, and selects the first one ranked above 1.
-				for(byte w = 9 ; w >= 1 ; w --)
-				{
-					for (int i = 0; i < bs.Count(); i++)
-					{
-						if(bs[i] == w)
-						{
-							if(w > 1 && this.SelectedIndex < 0)
-							{
-								this.SelectedIndex = this.Items.Add(names[i]) ;
-							}
-							else
-							{
-								this.Items.Add(names[i]);
-							}
-						}
-					}
-				}
-
-				// With no vendor printer found, fall back to the system default printer, or else
-				// to the first item.
-				if(this.SelectedIndex < 0 && this.Items.Count > 0)
-				{
-					LocalPrintServer server = new LocalPrintServer();
-					if (server.DefaultPrintQueue != null)
-					{
-						SelectedPrinter = server.DefaultPrintQueue.Name;
-					}
-					if(this.SelectedIndex < 0)
-					{
-						this.SelectedIndex = 0;
-					}
-				}
-			}
 		}
 
 		/// <summary>

@@ -9,14 +9,12 @@ using System.Drawing.Printing;
 using Microsoft.Win32;
 using System.ServiceProcess;
 using System.Printing;
-using MELVEBEX.Barcode;
-using MELVEBEX.Library;
 using Beldator.Utilities;
 using Beldator.Win;
 
 namespace MELVEBEX
 {
-    public partial class MainWindow : Microsoft.Windows.Controls.Ribbon.RibbonWindow
+    public partial class MainWindow : System.Windows.Controls.Ribbon.RibbonWindow
     {
         protected SaveWindowPosition swp;
         public MainWindow()

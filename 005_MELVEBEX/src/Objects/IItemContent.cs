@@ -1,4 +1,3 @@
-using MELVEBEX.Objects.PropertyPages;
 
 namespace MELVEBEX.Objects
 {

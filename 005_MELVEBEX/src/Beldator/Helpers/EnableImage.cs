@@ -1,0 +1,9 @@
+using System.Windows.Controls;
+
+namespace Beldator.Helpers
+{
+    // SKELETON
+    public class EnableImage : Image
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows.Controls;
+
+namespace MELVEBEX
+{
+    // SKELETON
+    public class CommandComboBox : ComboBox
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace MELVEBEX
+{
+    // SKELETON: to be written (external data)
+    public class DataManager : PropertyChangedObject
+    {
+    }
+}

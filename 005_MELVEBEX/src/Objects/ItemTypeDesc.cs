@@ -1,0 +1,7 @@
+namespace MELVEBEX.Objects
+{
+    // SKELETON
+    public class ItemTypeDesc
+    {
+    }
+}

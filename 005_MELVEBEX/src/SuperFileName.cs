@@ -1,0 +1,7 @@
+namespace MELVEBEX
+{
+    // SKELETON
+    public class SuperFileName
+    {
+    }
+}
