@@ -90,6 +90,9 @@ namespace Milelix.PaperLibrary {
 			}
 
 			Papers result = new Papers();
+			result.Name = papers.Name;
+			result.Version = papers.Version.Clone();
+			if (papers.HasUnusedItem) result.UnusedItems = new List<Item>(papers.UnusedItems);
 			Filter(result, papers, string.Empty, filter);
 			result.InitContent(null);
 			return result;

@@ -564,7 +564,7 @@ namespace Milelix.PaperLibrary {
 				UnusedItems.Insert(i, new Item(item));
 			}
 			else {
-				if (0 == UnusedItems[i].CompareTo(item)) return false;
+				if (UnusedItems[i].Version == item.Version) return false;
 				UnusedItems[i] = new Item(item);
 			}
 			return true;
