@@ -39,7 +39,7 @@ namespace MELVEBEX
       dlgOpenFile.InitialDirectory = FileName.GetFilePath(imageFile);
       // Returns null when the dialog is cancelled, the file is gone, or the user picks the same
       // file that was passed in. The comparison is case-sensitive.
-      if (dlgOpenFile.ShowCommonDialog(owner)
+      if (dlgOpenFile.ShowDialog(owner)
         && System.IO.File.Exists(dlgOpenFile.FileName)
         && !(dlgOpenFile.FileName.Equals(imageFile)))
         return dlgOpenFile.FileName;

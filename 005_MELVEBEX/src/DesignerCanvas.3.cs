@@ -955,6 +955,8 @@ namespace MELVEBEX
         #endregion
 
         #region HitTest
+        protected Dictionary<DesignerItem, bool> hitTestItems = null;
+
         protected DesignerItem GetDesignerItem(object obj)
         {
             DesignerItem item = obj as DesignerItem;

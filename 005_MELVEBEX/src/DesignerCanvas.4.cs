@@ -321,6 +321,8 @@ namespace MELVEBEX
             return items;
         }
 
+        protected DispatcherTimer updateHighlightTimer = null;
+
         /// <summary>
         /// Restarts a one-shot timer, so repeated calls within the interval cause a single refresh.
         /// Zero or less stops and discards the timer.
@@ -381,8 +383,8 @@ namespace MELVEBEX
 
         protected void MoveSelectedItems(Key key, bool smallMove)
         {
-            // Beeps instead of moving when the selection is empty.
-            if (SelectedCount <= 0)
+            // Beeps instead of moving when the selection is empty or the label is locked.
+            if (SelectedCount <= 0 || IsLocked)
             {
                 Beldator.Helpers.MyMessageBeep.MessageBeep(Beldator.Helpers.BeepType.Ok);
                 return;
@@ -400,28 +402,32 @@ namespace MELVEBEX
                 case Key.Up:
                     LoopSelected(delegate(Object content) { return true; }, delegate(DesignerItem item, Object param)
                     {
-                        SetTop(item, GetTop(item) - diff);
+                        if (!item.IsLocked)
+                            SetTop(item, GetTop(item) - diff);
                     });
                     break;
 
                 case Key.Left:
                     LoopSelected(delegate(Object content) { return true; }, delegate(DesignerItem item, Object param)
                     {
-                        SetLeft(item, GetLeft(item) - diff);
+                        if (!item.IsLocked)
+                            SetLeft(item, GetLeft(item) - diff);
                     });
                     break;
 
                 case Key.Down:
                     LoopSelected(delegate(Object content) { return true; }, delegate(DesignerItem item, Object param)
                     {
-                        SetTop(item, GetTop(item) + diff);
+                        if (!item.IsLocked)
+                            SetTop(item, GetTop(item) + diff);
                     });
                     break;
 
                 case Key.Right:
                     LoopSelected(delegate(Object content) { return true; }, delegate(DesignerItem item, Object param)
                     {
-                        SetLeft(item, GetLeft(item) + diff);
+                        if (!item.IsLocked)
+                            SetLeft(item, GetLeft(item) + diff);
                     });
                     break;
             }
@@ -547,8 +553,7 @@ namespace MELVEBEX
                 switch (e.Key)
                 {
                     case Key.Tab:
-                        if (((Keyboard.Modifiers & ModifierKeys.Alt) == 0)
-                            && ((Keyboard.Modifiers & ModifierKeys.Shift) == 0))//Shift is used to changee font size
+                        if ((Keyboard.Modifiers & ModifierKeys.Alt) == 0)
                         {
                             e.Handled = true;
                             MoveToNextItem((Keyboard.Modifiers & ModifierKeys.Shift) == 0);

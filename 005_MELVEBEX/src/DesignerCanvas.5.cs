@@ -54,6 +54,9 @@ namespace MELVEBEX
                 base.SetValue(CurrentObjectProperty, value);
             }
         }
+        public static readonly DependencyProperty CurrentObjectProperty =
+            DependencyProperty.Register("CurrentObject", typeof(ObjectType), typeof(DesignerCanvas),
+            new FrameworkPropertyMetadata(ObjectType.Select, new PropertyChangedCallback(OnCurrentObjectChanged)));
 
         /// <summary>
         /// Binds every menu and toolbar command to its handler. Several commands share one
@@ -262,14 +265,14 @@ namespace MELVEBEX
                         // Created with the current DPI and orientation. Later refreshes only
                         // update IsLandscape on it.
                         labelScaler = new Milelix.PixelAlignControl.PixelAlignScaler(this, LabelDpiX, LabelDpiY, labelProperty.PrintLandscape);
-                        //将所有ContentCacheControl.PixelAlignScaler绑定
+                        //将所有PixelAlignControl.PixelAlignScaler绑定
                         LoopAllItems(delegate(object content)
                         {
-                            return content is Milelix.PixelAlignControl.ContentCacheControl;
+                            return content is Milelix.PixelAlignControl.PixelAlignControl;
                         },
                             delegate(DesignerItem item, object param)
                             {
-                                (item.Content as Milelix.PixelAlignControl.ContentCacheControl).PixelAlignScaler = labelScaler;
+                                (item.Content as Milelix.PixelAlignControl.PixelAlignControl).PixelAlignScaler = labelScaler;
                             }
                         );
                     }
@@ -330,9 +333,15 @@ namespace MELVEBEX
             }
             finally
             {
-                labelScaler.Lock();
+                labelScaler.Unlock();
             }
         }
+
+        /// <summary>
+        /// Tool cursors already loaded, keyed by upper-cased file name.
+        /// </summary>
+        protected static System.Collections.Generic.Dictionary<string, Cursor> s_ResourceCursors =
+            new System.Collections.Generic.Dictionary<string, Cursor>();
 
         protected static Cursor CreateResourceCursor(String fileName)
         {

@@ -28,6 +28,10 @@ namespace MELVEBEX
             set { SetValue(ExternalDataTypeProperty, value); }
         }
 
+        public static readonly DependencyProperty ExternalDataTypeProperty =
+            DependencyProperty.Register("ExternalDataType", typeof(ExternalDataType), typeof(DesignerCanvas),
+            new FrameworkPropertyMetadata(ExternalDataType.None, new PropertyChangedCallback(OnExternalDataChanged)));
+
         protected static void OnExternalDataChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             CommandManager.InvalidateRequerySuggested();
@@ -154,7 +158,7 @@ namespace MELVEBEX
                     {
                         //以XML方式保存的控件
                         ArrayList items = XamlContentToItems(content);
-                        CloneItems(items);
+                        CloneItems(items, null);
                     }
                 }
             }
@@ -517,7 +521,8 @@ namespace MELVEBEX
             bool? b = GetElementIsChecked(e.Parameter as FrameworkElement);
             if (!b.HasValue)
                 return;
-            bool isChecked = !(b.Value);
+            // A toggle button has already flipped IsChecked when its command runs; a menu item has not.
+            bool isChecked = e.Parameter is System.Windows.Controls.Primitives.ToggleButton ? b.Value : !(b.Value);
             foreach (DesignerItem item in SelectedItems)
             {
                 object content = item.Content;

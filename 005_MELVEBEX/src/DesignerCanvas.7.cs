@@ -61,29 +61,29 @@ namespace MELVEBEX
 
     private void Alignment_Enabled_ChangePos1N(object sender, CanExecuteRoutedEventArgs e)
     {
-      e.CanExecute = SelectedCount >= 1;
+      e.CanExecute = !IsLocked && SelectedCount >= 1;
     }
 
     private void Alignment_Enabled_ChangePos2N(object sender, CanExecuteRoutedEventArgs e)
     {
-      e.CanExecute = SelectedCount >= 2;
+      e.CanExecute = !IsLocked && SelectedCount >= 2;
     }
 
     private void Alignment_Enabled_ChangePos3N(object sender, CanExecuteRoutedEventArgs e)
     {
-      e.CanExecute = SelectedCount >= 3;
+      e.CanExecute = !IsLocked && SelectedCount >= 3;
     }
 
     private void Alignment_Enabled_ChangeWidthN(object sender, CanExecuteRoutedEventArgs e)
     {
       // The filter counts items whose content is not INChangeWidth, so only resizable items count
       // toward the two needed.
-      e.CanExecute = CountSelected((content) => (!(content is INChangeWidth))) >= 2;
+      e.CanExecute = !IsLocked && CountSelected((content) => (!(content is INChangeWidth))) >= 2;
     }
 
     private void Alignment_Enabled_ChangeHeightN(object sender, CanExecuteRoutedEventArgs e)
     {
-      e.CanExecute = CountSelected((content) => (!(content is INChangeHeight))) >= 2;
+      e.CanExecute = !IsLocked && CountSelected((content) => (!(content is INChangeHeight))) >= 2;
     }
 
     private void AlignLeft_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -334,6 +334,8 @@ namespace MELVEBEX
     #region 视图缩放
     public event EventHandler ZoomRateChanged;
 
+    protected const double MinZoomRate = 0.1;
+
     protected void InvokeZoomRateChanged()
     {
       if (ZoomRateChanged != null)
@@ -381,7 +383,7 @@ namespace MELVEBEX
         // Adds 0.5 so the displayed percentage rounds to nearest, e.g. a rate of 1.236 shows as
         // 124.
         int rate4display = (int)(viewZoomRate * 100 + 0.5);
-        return string.Format("{0}%%", rate4display);
+        return string.Format("{0}%", rate4display);
       }
     }
 

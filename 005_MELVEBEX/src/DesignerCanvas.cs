@@ -205,7 +205,7 @@ namespace MELVEBEX
 				return false;
 
 			DataType dataType = dp.DataType;
-			if (dataType != DataType.Fixed && dataType != DataType.Data)
+			if (dataType != DataType.Const && dataType != DataType.Sequence)
 				return false;
 
 			if (InPlaceEdit)

@@ -102,7 +102,6 @@ namespace MELVEBEX
 						{
 							tableClone.ImportRow(table.Rows[index]);
 						}
-						CacheStartRow = startRow;
 					}
 					CacheTable = tableClone;
 					AddRowNoColumn();
@@ -157,6 +156,9 @@ namespace MELVEBEX
 				{
 					foreach (DataColumn column in CacheTable.Columns)
 					{
+						// The RowNo column was added by AddRowNoColumn: it isn't a field.
+						if (column.Ordinal == 0 && column.ColumnName == "RowNo")
+							continue;
 						tableDesc.Fields.Add(new FieldName(column));
 					}
 				}
@@ -436,7 +438,7 @@ namespace MELVEBEX
 			dialog.FileName = oldFile ?? String.Empty;
 
 			// Choosing the same file again, ignoring case, keeps the cached data and table list.
-			if (dialog.ShowCommonDialog(this)
+			if (dialog.ShowDialog(this) == true
 				&& !oldFile.Equals(dialog.FileName, StringComparison.OrdinalIgnoreCase))
 			{
 				m_type2TypeData[dataType].FileName = new SuperFileName(baseFileName, dialog.FileName);

@@ -12,6 +12,8 @@ namespace MELVEBEX
     /// </summary>
     public class LabelProperty : PropertyChangedObject
     {
+        public const double mmPerInch = 25.4;
+
         #region 标签类型相关信息
 
         /// <summary>
@@ -170,12 +172,12 @@ namespace MELVEBEX
         {
             get
             {
-                // Only the two TTB directions print landscape; Horizontal and every other
-                // direction print portrait.
+                // Only the two quarter turns print landscape; Horizontal and Rotate180 print
+                // portrait.
                 switch (PrintDirection)
                 {
-                    case PrintDirection.TTB:
-                    case PrintDirection.TTBInvert:
+                    case PrintDirection.RotateLeft90:
+                    case PrintDirection.RotateRight90:
                         return true;
                     default:
                         return false;

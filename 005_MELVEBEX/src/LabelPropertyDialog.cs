@@ -671,8 +671,8 @@ namespace MELVEBEX
 						{
 							case PaperFlags.PF_ROTATE_NORMAL: cboPrintDirection.SelectedIndex = 0; break;
 							case PaperFlags.PF_ROTATE_RL90: cboPrintDirection.SelectedIndex = 1; break;
-							case PaperFlags.PF_ROTATE_180: cboPrintDirection.SelectedIndex = 2; break;
-							case PaperFlags.PF_ROTATE_LR90: cboPrintDirection.SelectedIndex = 3; break;
+							case PaperFlags.PF_ROTATE_180: cboPrintDirection.SelectedIndex = 3; break;
+							case PaperFlags.PF_ROTATE_LR90: cboPrintDirection.SelectedIndex = 2; break;
 						}
 
 						if (paperInfo.thickAdjust == 255)

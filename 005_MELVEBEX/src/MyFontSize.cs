@@ -129,11 +129,14 @@ namespace MELVEBEX
             // If the size is not in the list, the search leaves index at the next larger entry, so
             // that entry is returned without adding one; e.g. 13 gives 14.
             int index;
-            // The bound check keeps the largest size (300) from stepping past the end. A size
-            // above 300 would leave index equal to the list length.
+            // The bound checks keep the largest size (300) from stepping past the end, and a size
+            // above it, whose index is the list length, gives the largest.
             if (FindFontSizeInSortList((int)(size * 10 + 0.5), out index) &&
                 index < s_FontSizeSortList.Count() - 1) {
                 index += 1;
+            }
+            if (index >= s_FontSizeSortList.Count()) {
+                index = s_FontSizeSortList.Count() - 1;
             }
             return s_FontSizeSortList[index] / 10d;
         }

@@ -128,9 +128,9 @@ namespace MELVEBEX
             {
                 value = defaultValue;
             }
-            // The result is rounded to two decimals, for example "1.235" → 123.5 + 0.5 = 124 →
-            // 1.24.
-            return (double)((Int64)(value * 100 + 0.5f)) / 100;
+            // The result is rounded to two decimals on the magnitude, as ToString does, for example
+            // "1.235" → 123.5 + 0.5 = 124 → 1.24 and "-1.5" → -1.5.
+            return Math.Sign(value) * (double)((Int64)(Math.Abs(value) * 100 + 0.5f)) / 100;
         }
 
         /// <summary>

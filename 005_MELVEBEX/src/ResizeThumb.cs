@@ -63,7 +63,7 @@ namespace MELVEBEX
 
 		private void ResizeThumb_DragDelta(object sender, System.Windows.Controls.Primitives.DragDeltaEventArgs e)
 		{
-			if (designerItem != null && designerCanvas != null && designerItem.IsSelected)
+			if (designerItem != null && designerCanvas != null && designerItem.IsSelected && !designerCanvas.IsLocked)
 			{
 				// The smallest room any selected item has before its minimum size caps the shrink
 				// for all, so the group shrinks evenly and none goes below its minimum. For
@@ -74,6 +74,8 @@ namespace MELVEBEX
 				double dragDeltaVertical, dragDeltaHorizontal;
 				foreach (DesignerItem i in designerCanvas.SelectedItems)
 				{
+					if (i.IsLocked)
+						continue;
 					Size size = DesignerCanvas.GetItemMinSize(i);
 					minDeltaVertical = Math.Min(minDeltaVertical, i.ActualHeight - size.Height);
 					minDeltaHorizontal = Math.Min(minDeltaHorizontal, i.ActualWidth - size.Width);
@@ -84,6 +86,8 @@ namespace MELVEBEX
 				Objects.ItemPositionChangeInfo cdipInfo = new Objects.ItemPositionChangeInfo(this.VerticalAlignment == VerticalAlignment.Stretch || this.HorizontalAlignment == HorizontalAlignment.Stretch);
 				foreach (DesignerItem i in designerCanvas.SelectedItems)
 				{
+					if (i.IsLocked)
+						continue;
 					switch (this.VerticalAlignment)
 					{
 						case VerticalAlignment.Top:

@@ -112,8 +112,8 @@ namespace MELVEBEX
             gridCodabarLeadingTailingChar.Visibility = (codeType == Milelix.Barcode1D.Encoding.CodeEncodingType.Codabar) ? Visibility.Visible : Visibility.Collapsed;
             gridCode128CodeSet.Visibility = (codeType == Milelix.Barcode1D.Encoding.CodeEncodingType.Code128) ? Visibility.Visible : Visibility.Collapsed;
             // The text margin only matters when readable text is drawn, so it is hidden for
-            // NoText.
-            gridBarcodeTextMargin.Visibility = cboReadableTextPosition.GetSelectedTag<Milelix.Barcode1D.Encoding.ReadableTextPosition>() != Milelix.Barcode1D.Encoding.ReadableTextPosition.NoText
+            // None.
+            gridBarcodeTextMargin.Visibility = cboReadableTextPosition.GetSelectedTag<Milelix.Barcode1D.Encoding.ReadableTextPosition>() != Milelix.Barcode1D.Encoding.ReadableTextPosition.None
                 ? Visibility.Visible : Visibility.Collapsed;
 
             this.ContentIsChanged = true;

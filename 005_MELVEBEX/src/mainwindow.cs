@@ -56,7 +56,7 @@ namespace MELVEBEX
 
         private void MyRulerIcon_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            if (e.RightButton == MouseButtonState.Pressed)
+            if (e.ChangedButton == MouseButton.Right)
             {
                 Process.Start(MELVEBEX.Properties.Resources.URL);
             }

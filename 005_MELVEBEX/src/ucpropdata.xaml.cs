@@ -135,8 +135,8 @@ namespace MELVEBEX {
       if(fieldItemNone == null)
         fieldItemNone = cboFieldName.Items[0] as ComboBoxItem;
       cboFieldName.Items.Clear();
-      // A collection source offers no field names, so the list falls back to "(None)".
-      if(DataManager.theDataManager.ExternalDataType != DataManager.ExternalDataSource.collection) {
+      // Without a source there are no field names, so the list falls back to "(None)".
+      if(DataManager.theDataManager.ExternalDataType != ExternalDataType.None) {
         TableDesc tableDesc = DataManager.theDataManager.DataTableDesc;
         if(tableDesc != null && tableDesc.FieldCount > 0) {
           foreach(FieldName fieldname in tableDesc.Fields) {
@@ -267,13 +267,13 @@ namespace MELVEBEX {
             break;
           case DataType.System:
           case DataType.Document:
-            iType = (type == DataType.System) ? InfoChangeType.System : InfoChangeType.Variable;
+            iType = (type == DataType.System) ? InfoChangeType.SystemData : InfoChangeType.DocumentData;
             this.txtShownData.IsReadOnly = true;
             this.cboVariableName.Focus();
             break;
           case DataType.DateTime:
             // DateTime listens for date and hour/minute changes only.
-            iType = InfoChangeType.Date | InfoChangeType.TimeHHMM;
+            iType = InfoChangeType.Date | InfoChangeType.Time;
             this.txtShownData.IsReadOnly = true;
             this.cboDateFormat.Focus();
             break;

@@ -120,9 +120,9 @@ namespace MELVEBEX.Objects
 		{
 			get
 			{
-				// A stored Invalid value reads back as SingleLine, so callers never see Invalid.
+				// A stored Auto value reads back as SingleLine, so callers never see Auto.
 				TextLineMode mode = (TextLineMode)GetValue(LineModeProperty);
-				if (mode != TextLineMode.Invalid)
+				if (mode != TextLineMode.Auto)
 				{
 					return mode;
 				}
@@ -1188,6 +1188,15 @@ namespace MELVEBEX.Objects
 			_fontSize = -1.0;
 			CommandManager.InvalidateRequerySuggested();
 			base.InvalidateVisual();
+		}
+
+		/// <summary>
+		/// Hides the base callback, which reaches only the base InvalidateVisual, so that a new
+		/// text, font or mode also clears the fitted font size.
+		/// </summary>
+		protected static new void OnVisualValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			((FullTextBlock)d).InvalidateVisual();
 		}
 
 		protected override void OnRenderSizeChanged(SizeChangedInfo info)
