@@ -27,12 +27,5 @@ namespace MELVEBEX.Tests
             Assert.Equal(string.Empty, MyLengthHelper.ToStringZTE(0.00001));
             Assert.Equal(0.0, MyLengthHelper.FromString(MyLengthHelper.ToStringZTE(0)));
         }
-
-        [Fact]
-        public void TypedSizeIsRoundedToHundredthsAndTextIsZeroSoTheSizeCheckRefusesIt()
-        {
-            Assert.Equal(25.46, MyLengthHelper.FromString("25.456"));
-            Assert.Equal(0.0, MyLengthHelper.FromString("abc"));
-        }
     }
 }

@@ -521,8 +521,9 @@ namespace MELVEBEX
             bool? b = GetElementIsChecked(e.Parameter as FrameworkElement);
             if (!b.HasValue)
                 return;
-            // A toggle button has already flipped IsChecked when its command runs; a menu item has not.
-            bool isChecked = e.Parameter is System.Windows.Controls.Primitives.ToggleButton ? b.Value : !(b.Value);
+            // CanExecute runs just before and sets IsChecked back to the items' state (also on a
+            // toggle button that has flipped it), so the new state is the opposite.
+            bool isChecked = !(b.Value);
             foreach (DesignerItem item in SelectedItems)
             {
                 object content = item.Content;

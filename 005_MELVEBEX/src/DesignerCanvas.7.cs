@@ -96,7 +96,7 @@ namespace MELVEBEX
       // with it.
       double left = Canvas.GetLeft(primaryItem);
       foreach (DesignerItem item in SelectedItems)
-        if (item != primaryItem)
+        if (item != primaryItem && !item.IsLocked)
           SetLeft(item, left);
       CommandManager.InvalidateRequerySuggested();
     }
@@ -109,7 +109,7 @@ namespace MELVEBEX
       double top = Canvas.GetTop(primaryItem);
 
       foreach (DesignerItem item in SelectedItems)
-        if (item != primaryItem)
+        if (item != primaryItem && !item.IsLocked)
           SetTop(item, top);
       CommandManager.InvalidateRequerySuggested();
     }
@@ -124,7 +124,7 @@ namespace MELVEBEX
       // item's own width.
       double right = Canvas.GetLeft(primaryItem) + primaryItem.Width;
       foreach (DesignerItem item in SelectedItems)
-        if (item != primaryItem)
+        if (item != primaryItem && !item.IsLocked)
         {
           SetLeft(item, right - item.Width);
         }
@@ -139,7 +139,7 @@ namespace MELVEBEX
 
       double bottom = Canvas.GetTop(primaryItem) + primaryItem.Height;
       foreach (DesignerItem item in SelectedItems)
-        if (item != primaryItem)
+        if (item != primaryItem && !item.IsLocked)
         {
           SetTop(item, bottom - item.Height);
         }
@@ -154,7 +154,7 @@ namespace MELVEBEX
 
       double width = primaryItem.Width;
       foreach (DesignerItem item in SelectedItems)
-        if (item != primaryItem && !(item.Content is INChangeWidth))
+        if (item != primaryItem && !(item.Content is INChangeWidth) && !item.IsLocked)
           ChangeDimension(item, width, null);
       CommandManager.InvalidateRequerySuggested();
     }
@@ -167,7 +167,7 @@ namespace MELVEBEX
 
       double height = primaryItem.Height;
       foreach (DesignerItem item in SelectedItems)
-        if (item != primaryItem && !(item.Content is INChangeHeight))
+        if (item != primaryItem && !(item.Content is INChangeHeight) && !item.IsLocked)
           ChangeDimension(item, null, height);
       CommandManager.InvalidateRequerySuggested();
     }
@@ -183,7 +183,7 @@ namespace MELVEBEX
       double width = primaryItem.Width;
       double height = primaryItem.Height;
       foreach (DesignerItem item in SelectedItems)
-        if (item != primaryItem && !(item.Content is INChangeHeight))
+        if (item != primaryItem && !(item.Content is INChangeHeight) && !item.IsLocked)
           ChangeDimension(item, width, height);
       CommandManager.InvalidateRequerySuggested();
     }
@@ -193,14 +193,16 @@ namespace MELVEBEX
       // Centres each item on the canvas itself, not on the anchor, so a single selected item is
       // enough.
       foreach (DesignerItem item in SelectedItems)
-        SetLeft(item, (this.Width - item.Width) / 2);
+        if (!item.IsLocked)
+          SetLeft(item, (this.Width - item.Width) / 2);
       CommandManager.InvalidateRequerySuggested();
     }
 
     private void AlignVerticalCenter_Executed(object sender, ExecutedRoutedEventArgs e)
     {
       foreach (DesignerItem item in SelectedItems)
-        SetTop(item, (this.Height - item.Height) / 2);
+        if (!item.IsLocked)
+          SetTop(item, (this.Height - item.Height) / 2);
       CommandManager.InvalidateRequerySuggested();
     }
 
@@ -236,7 +238,8 @@ namespace MELVEBEX
       for (int i = 1; i <= sorted.Count - 2; i++)
       {
         DesignerItem item = sorted[i] as DesignerItem;
-        SetLeft(item, left - item.Width / 2);
+        if (!item.IsLocked)
+          SetLeft(item, left - item.Width / 2);
         left += gap;
       }
       CommandManager.InvalidateRequerySuggested();
@@ -269,7 +272,8 @@ namespace MELVEBEX
       for (int i = 1; i <= sorted.Count - 2; i++)
       {
         DesignerItem item = sorted[i] as DesignerItem;
-        SetTop(item, top - item.Height / 2);
+        if (!item.IsLocked)
+          SetTop(item, top - item.Height / 2);
         top += gap;
       }
       CommandManager.InvalidateRequerySuggested();
@@ -283,7 +287,7 @@ namespace MELVEBEX
 
       double center = primaryItem.CenterHorizontal;
       foreach (DesignerItem item in SelectedItems)
-        if (item != primaryItem)
+        if (item != primaryItem && !item.IsLocked)
           SetLeft(item, center - item.Width / 2);
       CommandManager.InvalidateRequerySuggested();
     }
@@ -296,7 +300,7 @@ namespace MELVEBEX
 
       double center = primaryItem.CenterVertical;
       foreach (DesignerItem item in SelectedItems)
-        if (item != primaryItem)
+        if (item != primaryItem && !item.IsLocked)
           SetTop(item, center - item.Height / 2);
       CommandManager.InvalidateRequerySuggested();
     }
@@ -306,9 +310,10 @@ namespace MELVEBEX
       int angle = 0;
       // The angle comes from the command parameter as a string. A non-integer parameter rotates
       // nothing.
-      if (int.TryParse(e.Parameter as string, out angle))
+      if (!IsLocked && int.TryParse(e.Parameter as string, out angle))
         foreach (object item in SelectedItems)
-          ((DesignerItem)item).RotateAngle += angle;
+          if (!((DesignerItem)item).IsLocked)
+            ((DesignerItem)item).RotateAngle += angle;
       CommandManager.InvalidateRequerySuggested();
     }
     #endregion    

@@ -538,6 +538,11 @@ namespace MELVEBEX
 					ArrayList list = GetAllItems();
 					labelProperty.BackgroundFile = new SuperFileName(fileName, labelProperty.BackgroundFile.GetActualName(theLabelFile));
 					theDataManager.UpdateActualDataFile(theLabelFile, fileName);
+					LoopAllItems(content => content is ObjectImage && (content as ObjectImage).FileName != null, (item, param) =>
+					{
+						ObjectImage image = item.Content as ObjectImage;
+						image.FileName = new SuperFileName(fileName, image.FileName.GetActualName(theLabelFile));
+					});
 					list.Insert(0, labelProperty);
 					list.Insert(1, theDataManager);
 

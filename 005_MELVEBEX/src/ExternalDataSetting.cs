@@ -81,6 +81,7 @@ namespace MELVEBEX
 			{
 				UsedTable = (theDataManager.DataTableDesc == null ? null : theDataManager.DataTableDesc.Name);
 				CurrentRow = theDataManager.CurrentRow;
+				TotalRows = theDataManager.DataTotalRows;
 				DataTable table = theDataManager.CacheTable;
 				int cacheStartRow = theDataManager.CacheStartRow;
 				if (UsedTable != null && table != null)

@@ -155,6 +155,8 @@ namespace MELVEBEX
 
         public TableDesc()
         {
+            // XamlReader adds the saved fields to this list; it can't add them to a null one.
+            this.Fields = new ArrayList();
         }
 
         public TableDesc(TableName name, ArrayList fields)

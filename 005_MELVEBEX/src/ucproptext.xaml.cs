@@ -82,15 +82,15 @@ namespace MELVEBEX
             switch (e.Reason)
             {
                 case NumericUpDown.ValueChangeReason.ArrowUp:
-                    // Arrows snap to multiples of ten: up floors the stepped value (e.g. 117 + 1 =
-                    // 118 gives 110), down ceils it (e.g. 117 − 1 = 116 gives 120). The bounds
+                    // Arrows snap to multiples of ten: up ceils the stepped value (e.g. 117 + 1 =
+                    // 118 gives 120), down floors it (e.g. 117 − 1 = 116 gives 110). The bounds
                     // keep the result within MinValue 1 and MaxValue 10000.
                     if (e.newValue <= 9990)
-                        e.newValue = e.newValue / 10 * 10;
+                        e.newValue = (e.newValue + 9) / 10 * 10;
                     break;
                 case NumericUpDown.ValueChangeReason.ArrowDown:
                     if (e.newValue >= 10)
-                        e.newValue = (e.newValue + 9) / 10 * 10;
+                        e.newValue = e.newValue / 10 * 10;
                     break;
             }
             ContentIsChanged = true;
