@@ -37,20 +37,8 @@ namespace MELVEBEX.Objects
 		}
 
 		/// <summary>
-		/// Bars at their narrowest widths (1, 2, 3, 4 for Code128; 1 and 2 otherwise), in device
-		/// pixels; 0 without a result.
-		/// </summary>
-		protected int MinModules()
-		{
-			int[] counts = GetEncodingCount();
-			int result = 0;
-			for (int i = 0; counts != null && i < counts.Length; ++i)
-				result += (i + 1) * counts[i];
-			return result;
-		}
-
-		/// <summary>
-		/// The least size draws each narrow bar one device pixel wide; a click proposes 0.25 mm
+		/// The least size draws each narrow bar one device pixel wide (barShownMinWidth, the bars
+		/// at widths 1, 2, 3, 4 for Code128 and 1, 2 otherwise); a click proposes 0.25 mm
 		/// narrow bars, rounded to whole pixels, 15 mm high with the readable text.
 		/// </summary>
 		public void CalcInitSize(ref Size minSize, ref Size preferSize)
@@ -58,7 +46,7 @@ namespace MELVEBEX.Objects
 			if (!Valid) return;
 
 			var helper = GetPixelAlignHelper();
-			int modules = MinModules();
+			int modules = barShownMinWidth;
 			minSize = new Size(helper.PixelToWidth(modules), MinBarHeight);
 			int narrow = Math.Max(1, (int)Math.Round(0.25 / 25.4 * Resolution.Width));
 			preferSize = new Size(helper.PixelToWidth(modules * narrow), 15 * 96 / 25.4);
@@ -73,7 +61,7 @@ namespace MELVEBEX.Objects
 			if (Text == shownData) return;
 
 			Text = shownData;
-			double minWidth = GetPixelAlignHelper().PixelToWidth(MinModules());
+			double minWidth = GetPixelAlignHelper().PixelToWidth(barShownMinWidth);
 			if (Valid && ActualWidth < minWidth)
 				preferSize = new Size(minWidth, ActualHeight);
 		}
