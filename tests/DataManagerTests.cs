@@ -201,6 +201,32 @@ namespace MELVEBEX.Tests
             Assert.Equal(0, empty.CurrentRow);
         }
 
+        class Finder : DataManager
+        {
+            public int Find(string text, int fromRow, int toRow) { return FindRow(text, fromRow, toRow); }
+        }
+
+        [Fact]
+        public void FindWalksTheCachedRowsAndFetchesOnlyPastThem()
+        {
+            string file = Path.Combine(root, "find.csv");
+            File.WriteAllText(file, "No\r\n" + string.Join("\r\n", Enumerable.Range(0, 250).Select(i => "n" + i)));
+            DataManager.theLabelFile = Path.Combine(root, "label.wdf");
+            var dm = new Finder
+            {
+                ExternalDataType = ExternalDataType.Text,
+                ConnectionString = new SuperFileName(DataManager.theLabelFile, file),
+                DataTableDesc = new TableDesc(new TableName(TableType.Table, "find.csv"), new ArrayList()),
+            };
+            dm.CacheData();
+            DataTable cached = dm.CacheTable;
+            Assert.Equal(60, dm.Find("N60", 0, 250));
+            Assert.Same(cached, dm.CacheTable);
+            // Past the window the next rows are read once, from the first row not cached.
+            Assert.Equal(160, dm.Find("n160", 0, 250));
+            Assert.Equal(100, dm.CacheStartRow);
+        }
+
         [Fact]
         public void UnreadableSourcesGiveNull()
         {

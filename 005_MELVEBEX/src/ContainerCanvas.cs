@@ -414,9 +414,9 @@ namespace MELVEBEX
         protected void SetDesignerBackground(Brush background)
         {
             // Both the container and the designer are recoloured, so the whole area shows the drop
-            // state.
+            // state. At rest (teal) the designer is transparent again, so the paper under it shows.
             Container.Background = background;
-            Designer.Background = background;
+            Designer.Background = (Brushes.Teal == background) ? Brushes.Transparent : background;
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace MELVEBEX
         {
             for (int row = fromRow; row < toRow; row++)
             {
-                EnsureCache(row, CacheRows);
+                EnsureCache(row, 1);
                 if (CacheTable == null || row < CacheStartRow || row >= CacheStartRow + CacheCount)
                     return -1;
                 foreach (object value in CacheTable.Rows[row - CacheStartRow].ItemArray)

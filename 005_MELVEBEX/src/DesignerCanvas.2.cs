@@ -499,8 +499,10 @@ namespace MELVEBEX
                 if(undo)
                 {
                     // item_Deleted runs while the item is still a child so GetItemIndex can find
-                    // it; with logging off it records nothing.
+                    // it; with logging off it records nothing. The removed item leaves the
+                    // selection too.
                     item_Deleted(item);
+                    DeselectItem(item);
                     Children.Remove(item);
                 }
                 else
@@ -530,6 +532,7 @@ namespace MELVEBEX
                 else
                 {
                     item_Deleted(item);
+                    DeselectItem(item);
                     Children.Remove(item);
                 }
                 return item;

@@ -81,13 +81,13 @@ namespace MELVEBEX
 					minDeltaHorizontal = Math.Min(minDeltaHorizontal, i.ActualWidth - size.Width);
 				}
 
-				// A corner or edge handle stretched along one axis changes only that axis; the
-				// info object is reused for every item.
-				Objects.ItemPositionChangeInfo cdipInfo = new Objects.ItemPositionChangeInfo(this.VerticalAlignment == VerticalAlignment.Stretch || this.HorizontalAlignment == HorizontalAlignment.Stretch);
 				foreach (DesignerItem i in designerCanvas.SelectedItems)
 				{
 					if (i.IsLocked)
 						continue;
+					// A corner or edge handle stretched along one axis changes only that axis; each
+					// item gets its own info, since ChangePosition writes into it.
+					Objects.ItemPositionChangeInfo cdipInfo = new Objects.ItemPositionChangeInfo(this.VerticalAlignment == VerticalAlignment.Stretch || this.HorizontalAlignment == HorizontalAlignment.Stretch);
 					switch (this.VerticalAlignment)
 					{
 						case VerticalAlignment.Top:

@@ -85,7 +85,12 @@ namespace MELVEBEX.Objects
 
 		public override void UpdateVisualCache()
 		{
-			if (!Valid) return;
+			if (!Valid)
+			{
+				// Nothing is drawn, but the old symbol must still leave the screen.
+				InvalidateVisual();
+				return;
+			}
 
 			var helper = GetPixelAlignHelper();
 			// The small addition keeps a box sized to whole pixels from losing one to rounding.
