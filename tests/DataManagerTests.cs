@@ -144,18 +144,26 @@ namespace MELVEBEX.Tests
             public void OnInfoChanged(InfoChangeType type) { Count++; }
         }
 
-        [Fact]
-        public void RecordsMoveWithinTheTableAndGiveTheCurrentValues()
+        /// <summary>
+        /// A manager of a label in root whose source is the text file name holding text.
+        /// </summary>
+        T OverText<T>(string name, string text) where T : DataManager, new()
         {
-            string file = Path.Combine(root, "rows.csv");
-            File.WriteAllText(file, "No,Price(USD)\r\n" + string.Join("\r\n", Enumerable.Range(0, 250).Select(i => i + "," + i * 2)));
+            string file = Path.Combine(root, name);
+            File.WriteAllText(file, text);
             DataManager.theLabelFile = Path.Combine(root, "label.wdf");
-            var dm = new DataManager
+            return new T
             {
                 ExternalDataType = ExternalDataType.Text,
                 ConnectionString = new SuperFileName(DataManager.theLabelFile, file),
-                DataTableDesc = new TableDesc(new TableName(TableType.Table, "rows.csv"), new ArrayList()),
+                DataTableDesc = new TableDesc(new TableName(TableType.Table, name), new ArrayList()),
             };
+        }
+
+        [Fact]
+        public void RecordsMoveWithinTheTableAndGiveTheCurrentValues()
+        {
+            var dm = OverText<DataManager>("rows.csv", "No,Price(USD)\r\n" + string.Join("\r\n", Enumerable.Range(0, 250).Select(i => i + "," + i * 2)));
             var listener = new Listener();
             SystemInfo.SetSpyInfoChangeType(listener, InfoChangeType.DatabaseData);
             try
@@ -209,15 +217,7 @@ namespace MELVEBEX.Tests
         [Fact]
         public void FindWalksTheCachedRowsAndFetchesOnlyPastThem()
         {
-            string file = Path.Combine(root, "find.csv");
-            File.WriteAllText(file, "No\r\n" + string.Join("\r\n", Enumerable.Range(0, 250).Select(i => "n" + i)));
-            DataManager.theLabelFile = Path.Combine(root, "label.wdf");
-            var dm = new Finder
-            {
-                ExternalDataType = ExternalDataType.Text,
-                ConnectionString = new SuperFileName(DataManager.theLabelFile, file),
-                DataTableDesc = new TableDesc(new TableName(TableType.Table, "find.csv"), new ArrayList()),
-            };
+            var dm = OverText<Finder>("find.csv", "No\r\n" + string.Join("\r\n", Enumerable.Range(0, 250).Select(i => "n" + i)));
             dm.CacheData();
             DataTable cached = dm.CacheTable;
             Assert.Equal(60, dm.Find("N60", 0, 250));
