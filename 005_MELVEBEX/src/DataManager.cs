@@ -281,6 +281,15 @@ namespace MELVEBEX
         }
 
         /// <summary>
+        /// The header's name for the field at index; a blank or repeated one becomes F1, F2, ...
+        /// </summary>
+        protected static string ColumnName(DataTable table, string header, int index)
+        {
+            string name = header.Trim();
+            return (name.Length == 0 || table.Columns.Contains(name)) ? "F" + (index + 1) : name;
+        }
+
+        /// <summary>
         /// The file is the only table. Its options are in the schema.ini beside it, in the section
         /// named after the file: ColNameHeader (default True) and Format, one of CSVDelimited
         /// (default), TabDelimited or Delimited(c). Without a header the fields are F1, F2, ...
@@ -308,12 +317,7 @@ namespace MELVEBEX
             DataTable table = new DataTable(section);
             string[] header = (hasHeader && rows.Count > 0) ? (string[])rows[0] : new string[0];
             for (int index = 0; index < columns; index++)
-            {
-                string name = (index < header.Length) ? header[index].Trim() : string.Empty;
-                if (name.Length == 0 || table.Columns.Contains(name))
-                    name = "F" + (index + 1);
-                table.Columns.Add(name, typeof(string));
-            }
+                table.Columns.Add(ColumnName(table, (index < header.Length) ? header[index] : string.Empty, index), typeof(string));
             for (int index = hasHeader ? 1 : 0; index < rows.Count; index++)
                 table.Rows.Add((object[])rows[index]);
             DataSet dataSet = new DataSet();
@@ -386,12 +390,7 @@ namespace MELVEBEX
                         if (table.Columns.Count == 0)
                         {
                             for (int index = 0; index < values.Length; index++)
-                            {
-                                string name = Convert.ToString(values[index]).Trim();
-                                if (name.Length == 0 || table.Columns.Contains(name))
-                                    name = "F" + (index + 1);
-                                table.Columns.Add(name, typeof(object));
-                            }
+                                table.Columns.Add(ColumnName(table, Convert.ToString(values[index]), index), typeof(object));
                             continue;
                         }
                         table.Rows.Add(values);
