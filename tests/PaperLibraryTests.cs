@@ -239,6 +239,12 @@ namespace MELVEBEX.Tests
                     try { new TcpClient("127.0.0.1", port).Close(); break; } catch (SocketException) { Thread.Sleep(100); }
                 }
                 Environment.SetEnvironmentVariable("INTERNETHELPER_FTP_HOST", "127.0.0.1:" + port);
+                // While the remote version can't be fetched, nothing is uploaded.
+                Environment.SetEnvironmentVariable("INTERNETHELPER_HTTP_HOST", "127.0.0.1:" + FreePort());
+                var unknown = PaperSync.VersionCompareResult.Same;
+                Assert.False(new PaperSync().SyncPapers(ref local, ref unknown));
+                Assert.Equal("3|G3", File.ReadAllText(remote + "==Version.bin"));
+
                 var requests = new List<string>();
                 using (Serve(site, requests))
                 {

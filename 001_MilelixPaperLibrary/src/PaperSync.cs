@@ -327,6 +327,12 @@ namespace Milelix.PaperLibrary
                 return RemoteVersion.IsValid ? OverwriteLocal(ref papers) : true;
             }
 
+            if (!RemoteVersion.IsValid)
+            {
+                // 获取远程的纸张库版本信息失败时无法比较，不同步，以免用本地的纸张库覆盖更新的远程纸张库
+                return false;
+            }
+
             result = CompareVersion(papers);
             switch (result)
             {
