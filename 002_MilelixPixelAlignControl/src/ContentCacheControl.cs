@@ -194,7 +194,9 @@ namespace Milelix.PixelAlignControl
             if (m_isFreezed)
             {
                 m_isFreezed = false;
-                UpdateVisualCache();
+                // While locked, Unlock does the full rebuild.
+                if (m_isLocked == false)
+                    UpdateVisualCache();
             }
         }
         /// <summary>

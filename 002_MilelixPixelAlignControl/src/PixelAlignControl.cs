@@ -27,7 +27,7 @@ namespace Milelix.PixelAlignControl
         /// 打印机缩放设备
         /// </summary>
         public static readonly DependencyProperty PixelAlignScalerProperty = DependencyProperty.Register("PixelAlignScaler", typeof(PixelAlignScaler), typeof(PixelAlignControl),
-                new UIPropertyMetadata(PixelAlignScaler.Default, OnPixelAlignScalerChanged));
+                new UIPropertyMetadata(PixelAlignScaler.Default, OnPixelAlignScalerChanged, CoercePixelAlignScaler));
         /// <summary>
         /// Defaults to the shared PixelAlignScaler.Default instance, and every change goes through
         /// OnPixelAlignScalerChanged.
@@ -47,6 +47,14 @@ namespace Milelix.PixelAlignControl
                 // A null assignment through this setter is replaced by the shared Default scaler.
                 SetValue(PixelAlignScalerProperty, value != null ? value : PixelAlignScaler.Default);
             }
+        }
+
+        /// <summary>
+        /// A null value, also from a binding or a direct SetValue, becomes the shared Default scaler.
+        /// </summary>
+        protected static object CoercePixelAlignScaler(DependencyObject d, object baseValue)
+        {
+            return baseValue ?? PixelAlignScaler.Default;
         }
 
         protected static void OnPixelAlignScalerChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -57,9 +57,9 @@ namespace Milelix.PixelAlignControl
 
                 if (rotateTransform != null)
                 {
-                    // Rounds to the nearest whole degree, so 89.6 counts as 90 and 270.4 as 270;
-                    // any other angle counts as unrotated.
-                    int angle = (int)(rotateTransform.Angle + 0.5);
+                    // Rounds to the nearest whole degree within 0 to 359, so 89.6 counts as 90,
+                    // 270.4 and -90 as 270 and 450 as 90; any other angle counts as unrotated.
+                    int angle = ((int)Math.Floor(rotateTransform.Angle + 0.5) % 360 + 360) % 360;
                     if (angle == 90 || angle == 270)
                         isVisualLandscape = true;
                 }

@@ -95,10 +95,13 @@ namespace MELVEBEX
                 // 没有（优先级超过 1 级）的可选的打印机时，使用默认打印机为首选打印机
                 if ((this.SelectedIndex < 0) && (this.Items.Count > 0))
                 {
-                    var printServer = new LocalPrintServer();
-                    if (printServer.DefaultPrintQueue != null)
+                    using (var printServer = new LocalPrintServer())
+                    using (var defaultPrintQueue = printServer.DefaultPrintQueue)
                     {
-                        this.SelectedPrinter = printServer.DefaultPrintQueue.Name;
+                        if (defaultPrintQueue != null)
+                        {
+                            this.SelectedPrinter = defaultPrintQueue.Name;
+                        }
                     }
                     // If the default printer is not in the list, the first entry is selected, so a
                     // non-empty list always ends with a selection.

@@ -36,8 +36,10 @@ namespace MELVEBEX
 
         private void App_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
-            // Shows the message and stack trace of any exception that escapes the UI thread.
+            // Shows the message and stack trace of any exception that escapes the UI thread, and
+            // keeps the application running.
             MyMessageBox.Show((DependencyObject)null, e.Exception.Message + "\n\n" + e.Exception.StackTrace, MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            e.Handled = true;
         }
     }
 }

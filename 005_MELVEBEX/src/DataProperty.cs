@@ -226,9 +226,9 @@ namespace MELVEBEX
             for (; indexFirst > 0; indexFirst--) {
                 if (!Char.IsDigit(shownVal[indexFirst - 1]))
                     break;
-                // Caps the run at 19 digits so the parse fits in a long; any earlier digits stay
+                // Caps the run at 18 digits so the parse fits in a long; any earlier digits stay
                 // as text.
-                if (indexLast - indexFirst >= 18) // 最多18个数字，long的最大值
+                if (indexLast - indexFirst >= 17) // 最多18个数字，long的最大值
                     break;
             }
 

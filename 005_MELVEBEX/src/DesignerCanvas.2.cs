@@ -692,6 +692,8 @@ namespace MELVEBEX
                     {
                         if(logUndoCurrSavedIndex == 0)
                             logUndoCurrSavedIndex = -1;
+                        else if(logUndoCurrSavedIndex > 0)
+                            logUndoCurrSavedIndex--;
                         logUndoChangesChain.RemoveAt(0);
                         logUndoCurrEditIndex--;
                     }

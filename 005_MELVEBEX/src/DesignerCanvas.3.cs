@@ -813,8 +813,8 @@ namespace MELVEBEX
             double? y = changeInfo.NewHeight;
 
             // Owner-calculated content works in its own unrotated axes, so width and height are
-            // swapped before the call and restored afterwards for items rotated by 90 or 270
-            // degrees.
+            // swapped before the call and the ones it computed are swapped back afterwards for
+            // items rotated by 90 or 270 degrees.
             if (rotHV)
             {
                 changeInfo.NewWidth = y;
@@ -825,8 +825,9 @@ namespace MELVEBEX
 
             if (rotHV)
             {
-                changeInfo.NewWidth = x;
-                changeInfo.NewHeight = y;
+                double? newWidth = changeInfo.NewHeight;
+                changeInfo.NewHeight = changeInfo.NewWidth;
+                changeInfo.NewWidth = newWidth;
             }
 
             // If the content changed the size it was offered, the position is moved by the

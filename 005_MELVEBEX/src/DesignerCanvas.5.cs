@@ -333,7 +333,9 @@ namespace MELVEBEX
             }
             finally
             {
-                labelScaler.Unlock();
+                // The scaler doesn't exist yet if the refresh failed before creating it.
+                if (labelScaler != null)
+                    labelScaler.Unlock();
             }
         }
 

@@ -119,11 +119,53 @@ namespace MELVEBEX
             return string.Empty;
         }
 
+        /// <summary>
+        /// Label files and copied items hold only the program's own classes, ArrayList, plain
+        /// values, WPF's media values (brushes, transforms) and text decorations, and x:Null,
+        /// x:Static and x:Type. The markup is read as XAML nodes, which creates no object, so any
+        /// other type, or a factory method, is refused before XamlReader builds anything. Errors are
+        /// thrown as the XamlParseException that XamlReader throws, with the line and position.
+        /// </summary>
+        private static void CheckXamlTypes(XmlReader reader)
+        {
+            System.Xaml.XamlXmlReader xamlReader = new System.Xaml.XamlXmlReader(reader,
+                System.Windows.Markup.XamlReader.GetWpfSchemaContext(), new System.Xaml.XamlXmlReaderSettings { ProvideLineInfo = true });
+            try
+            {
+                while (xamlReader.Read())
+                {
+                    if (xamlReader.NodeType == System.Xaml.XamlNodeType.StartMember && xamlReader.Member == System.Xaml.XamlLanguage.FactoryMethod)
+                        throw new System.Windows.Markup.XamlParseException("x:FactoryMethod", xamlReader.LineNumber, xamlReader.LinePosition);
+                    if (xamlReader.NodeType != System.Xaml.XamlNodeType.StartObject)
+                        continue;
+                    Type type = xamlReader.Type.UnderlyingType;
+                    if (type == null ||
+                        !(type.Assembly == typeof(DesignerCanvas).Assembly || type.Assembly.GetName().Name.StartsWith("Milelix.") ||
+                          type == typeof(ArrayList) || type == typeof(string) || type.IsPrimitive ||
+                          (typeof(Freezable).IsAssignableFrom(type) && type.Namespace == "System.Windows.Media") ||
+                          type == typeof(TextDecoration) || type == typeof(TextDecorationCollection) ||
+                          type == typeof(System.Windows.Markup.NullExtension) || type == typeof(System.Windows.Markup.StaticExtension) ||
+                          type == typeof(System.Windows.Markup.TypeExtension)))
+                        throw new System.Windows.Markup.XamlParseException(xamlReader.Type.Name, xamlReader.LineNumber, xamlReader.LinePosition);
+                }
+            }
+            catch (System.Xaml.XamlException e)
+            {
+                throw new System.Windows.Markup.XamlParseException(e.Message, e.LineNumber, e.LinePosition, e);
+            }
+            catch (XmlException e)
+            {
+                throw new System.Windows.Markup.XamlParseException(e.Message, e.LineNumber, e.LinePosition, e);
+            }
+        }
+
         private ArrayList XamlContentToItems(string content)
         {
             try
             {
                 {
+                    using (XmlReader reader = XmlReader.Create(new System.IO.StringReader(content)))
+                        CheckXamlTypes(reader);
                     ArrayList items = System.Windows.Markup.XamlReader.Parse(content) as ArrayList;
                     if (items != null && items.Count > 0)
                     {
@@ -200,7 +242,9 @@ namespace MELVEBEX
             else//剪切对象
             {
                 Copy_Executed(sender, e);
-                Delete_Executed(sender, e);
+                // Items that can't be copied are kept, so they aren't lost.
+                if (!string.IsNullOrEmpty(ItemsToXamlContent(GetZOrderSelectedItems())))
+                    Delete_Executed(sender, e);
             }
         }
 

@@ -174,8 +174,8 @@ namespace MELVEBEX
 
     private void AlignSameAll_Executed(object sender, ExecutedRoutedEventArgs e)
     {
-      // Only the height filter applies here, so an item that is INChangeWidth but not
-      // INChangeHeight still gets both dimensions.
+      // Only the height filter picks the items; an item that is INChangeWidth but not
+      // INChangeHeight gets the height alone.
       DesignerItem primaryItem = FirstSelected((content) => (!(content is INChangeHeight)));
       if (primaryItem == null)
         return;
@@ -184,7 +184,7 @@ namespace MELVEBEX
       double height = primaryItem.Height;
       foreach (DesignerItem item in SelectedItems)
         if (item != primaryItem && !(item.Content is INChangeHeight) && !item.IsLocked)
-          ChangeDimension(item, width, height);
+          ChangeDimension(item, (item.Content is INChangeWidth) ? (double?)null : width, height);
       CommandManager.InvalidateRequerySuggested();
     }
 

@@ -406,6 +406,9 @@ namespace MELVEBEX
 				DataManager dataManager = null;
 				try
 				{
+					// The types are checked before any object is created.
+					using (XmlReader reader = XmlReader.Create(fileName))
+						CheckXamlTypes(reader);
 					using (XmlReader reader = XmlReader.Create(fileName))
 					{
 						deserialArray = XamlReader.Load(reader) as ArrayList;

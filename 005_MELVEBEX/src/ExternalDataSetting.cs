@@ -991,9 +991,11 @@ namespace MELVEBEX
 			{
 				new Beldator.Helpers.OverrideBusyCursor(true);
 				ExternalDataType dataType = cboDataType.GetSelectedTag<ExternalDataType>();
-				theDataManager.ExternalDataType = dataType;
+				// The data manager takes the new type only with its connection and table, after
+				// the checks below pass.
 				if (dataType == ExternalDataType.None)
 				{
+					theDataManager.ExternalDataType = dataType;
 					theDataManager.ConnectionString = null;
 					theDataManager.DataTableDesc = null;
 					theDataManager.ClearCache();

@@ -191,7 +191,7 @@ namespace MELVEBEX
             }
             if (FieldCount != other.FieldCount)
             {
-                return 1;
+                return FieldCount.CompareTo(other.FieldCount);
             }
             // Fields are compared pairwise in list order, so each entry must be a FieldName; any
             // other type yields null from the cast and throws.

@@ -83,12 +83,14 @@ namespace MELVEBEX
 				cboLabelType.SelectedIndex = 0;
 			}
 
-			// This runs after Window_Loaded returns, so internalChange is already false. Selection
-			// changes made while the list is rebuilt therefore reach
-			// cboLabelType_SelectionChanged.
+			// This runs after Window_Loaded returns, when internalChange is already false, so the
+			// rebuild is guarded: its selection changes must not load the paper's defaults over
+			// the label's saved settings.
 			Dispatcher.BeginInvoke(new Action(() =>
 			{
+				internalChange = true;
 				BuildLabelList(labelProperty.LabelType);
+				internalChange = false;
 			}), System.Windows.Threading.DispatcherPriority.Input);
 
 			#endregion

@@ -46,10 +46,12 @@ namespace MELVEBEX
 		{
 			try
 			{
-				ServiceController spooler = new ServiceController("Spooler");
-				if (spooler.Status.Equals(ServiceControllerStatus.Stopped))
+				using (ServiceController spooler = new ServiceController("Spooler"))
 				{
-					spooler.Start();
+					if (spooler.Status.Equals(ServiceControllerStatus.Stopped))
+					{
+						spooler.Start();
+					}
 				}
 			}
 			catch

@@ -45,7 +45,8 @@ namespace MELVEBEX
 				this.designerCanvas = VisualTreeHelper.GetParent(this.designerItem) as DesignerCanvas;
 				// Start and stop of the drag log bracket the whole resize so it is recorded as one
 				// change.
-				this.designerCanvas.StartLogItemDragging();
+				if (this.designerCanvas != null)
+					this.designerCanvas.StartLogItemDragging();
 			}
 			else
 			{

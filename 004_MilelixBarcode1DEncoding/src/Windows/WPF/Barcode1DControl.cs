@@ -370,6 +370,9 @@ namespace Milelix.Barcode1D.Encoding.Windows.WPF
                     
                     Transform transform = null;
                     var textLeft = 0.0;
+                    // The scale is centred on the text's top left corner, so the text stays in
+                    // its band.
+                    var textTop = (ReadableTextPosition == ReadableTextPosition.Top) ? 0 : barHeight + BarcodeTextMargin;
                     // With Stretch alignment, or text wider than the control, the text is scaled
                     // to the full width and to its band height; the width scale shrinks it when
                     // the text is too wide.
@@ -378,18 +381,19 @@ namespace Milelix.Barcode1D.Encoding.Windows.WPF
                     {
                         transform = new ScaleTransform(
                             ActualWidth / fmtText.Width,
-                            textHeight / fmtText.Height);
+                            textHeight / fmtText.Height, 0, textTop);
                     }
                     else
                     {
                         // Otherwise the text keeps its natural width and is placed with the same
-                        // horizontal alignment helper the bars use.
+                        // horizontal alignment helper the bars use; a squeezed band squeezes
+                        // only its height.
                         var w = fmtText.Width;
                         textLeft = GetHorizontalAlignOffset(ref w);
 
-                        if (textHeight > fmtText.Height)
+                        if (textHeight < fmtText.Height)
                         {
-                            transform = new ScaleTransform(1.0, textHeight / fmtText.Height);
+                            transform = new ScaleTransform(1.0, textHeight / fmtText.Height, textLeft, textTop);
                         }
                     }
 

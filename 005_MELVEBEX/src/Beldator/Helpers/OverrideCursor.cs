@@ -30,11 +30,14 @@ namespace Beldator.Helpers
 
         public void Dispose()
         {
-            if (this == s_Instance && savedCursor != Mouse.OverrideCursor)
+            if (this == s_Instance)
             {
                 s_Instance = null;
-                Mouse.OverrideCursor = this.savedCursor;
-                this.savedCursor = Mouse.OverrideCursor;
+                if (savedCursor != Mouse.OverrideCursor)
+                {
+                    Mouse.OverrideCursor = this.savedCursor;
+                    this.savedCursor = Mouse.OverrideCursor;
+                }
             }
         }
     }
