@@ -743,10 +743,9 @@ namespace MELVEBEX
         {
             if (ctrl != null && ctrl.LayoutTransform is RotateTransform)
             {
-                // Adding 0.5 before truncating rounds the angle to the nearest whole degree, so
-                // values like 89.9 count as 90. Negative angles such as -90 do not match and are
-                // treated as unrotated.
-                int angle = (int)((ctrl.LayoutTransform as RotateTransform).Angle + 0.5);
+                // The angle is rounded to the nearest whole degree within 0 to 359, so values like
+                // 89.9 count as 90 and -90 as 270.
+                int angle = ((int)Math.Floor((ctrl.LayoutTransform as RotateTransform).Angle + 0.5) % 360 + 360) % 360;
                 if (angle == 90 || angle == 270)
                 {
                     return true;
