@@ -216,12 +216,12 @@ namespace Milelix.PaperLibrary
                 }
 
                 // 删除所有本地无用的纸张信息文件
-                foreach (KeyValuePair<String, Item> newPaper in oldItemMap)
+                foreach (KeyValuePair<String, Item> oldPaper in oldItemMap)
                 {
-                    String oldPath = PaperSync.GetPaperPath() + newPaper.Value.Name + ".kpp";
-                    if (!newItemMap.ContainsKey(newPaper.Key) && IsInPaperPath(oldPath))
+                    String oldPath = PaperSync.GetPaperPath() + oldPaper.Value.Name + ".kpp";
+                    if (!newItemMap.ContainsKey(oldPaper.Key) && IsInPaperPath(oldPath))
                     {
-                        SyncMsgFn?.Invoke(String.Format("正在删除本地无效的纸张信息文件『{0}』 ...", newPaper.Value.Name));
+                        SyncMsgFn?.Invoke(String.Format("正在删除本地无效的纸张信息文件『{0}』 ...", oldPaper.Value.Name));
                         FileName.DeleteToRecycleBin(oldPath);
                     }
                 }
@@ -248,13 +248,13 @@ namespace Milelix.PaperLibrary
             else
             {
                 // 下载远程的纸张库信息文件
-                Papers rapers = null;
+                Papers remotePapers = null;
                 using (TempFile tmpfile = new TempFile())
                 {
                     SyncMsgFn?.Invoke("正在下载远程纸张库信息文件 ...");
                     if (ftpHelper.Download(RemotePapersFile, tmpfile.Name))
                     {
-                        rapers = Papers.Load(tmpfile.Name);
+                        remotePapers = Papers.Load(tmpfile.Name);
                     }
                 }
 
@@ -262,7 +262,7 @@ namespace Milelix.PaperLibrary
                 Dictionary<String, Item> litems = papers.GetItemMap();
 
                 // 得到所有远程的纸张信息文件信息
-                Dictionary<String, Item> ritems = (rapers != null) ? rapers.GetItemMap() : (new Dictionary<String, Item>());
+                Dictionary<String, Item> ritems = (remotePapers != null) ? remotePapers.GetItemMap() : (new Dictionary<String, Item>());
 
                 // 上传所有远程无效的纸张信息文件
                 foreach (KeyValuePair<String, Item> lpaper in litems)
