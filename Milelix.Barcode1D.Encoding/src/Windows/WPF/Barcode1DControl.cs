@@ -429,10 +429,10 @@ namespace Milelix.Barcode1D.Encoding.Windows.WPF
 
             // The pixel total is turned into a layout width through the helper and aligned; k is
             // then that width per pixel, so each element spans its whole pixel count times k.
-            var floork = helper.PixelToWidth(barShownTotalWidth);
-            var deltaX = GetHorizontalAlignOffset(ref floork);
+            var barsWidth = helper.PixelToWidth(barShownTotalWidth);
+            var deltaX = GetHorizontalAlignOffset(ref barsWidth);
 
-            var k = floork / barShownTotalWidth;
+            var k = barsWidth / barShownTotalWidth;
 
             // Brushes are frozen because a frozen Freezable cannot change, which lets WPF use it
             // without change tracking.
@@ -446,12 +446,12 @@ namespace Milelix.Barcode1D.Encoding.Windows.WPF
 
             // Highest width digit the cache covers: '4' for four classes, '2' for two. Any other
             // character is skipped without switching between dark and light.
-            var widthMaxCount = (char)('1' + barShownWidths.Length - 1);
+            var maxWidthDigit = (char)('1' + barShownWidths.Length - 1);
             // The first element is always dark.
             bool bDark = true;
             foreach (var c in EncodingResult)
             {
-                if (c >= '1' && c <= widthMaxCount)
+                if (c >= '1' && c <= maxWidthDigit)
                 {
                     var barRealWidth = barShownWidths[c - '1'] * k;
                     if (bDark)
@@ -519,7 +519,7 @@ namespace Milelix.Barcode1D.Encoding.Windows.WPF
                     // unit widths {1,2} are kept.
                     if (wmax > 1)
                     {
-                        var wminmax = wt;
+                        var leastLeftover = wt;
                         // For example, 300 pixels with 50 narrow and 20 wide elements: n runs from
                         // 2 to 3. n = 2 gives m = 10, capped to 6, leaving 80 pixels; n = 3 gives
                         // m = 7, leaving 10, so {3,7} wins. The leftover starts at the full width,
@@ -533,9 +533,9 @@ namespace Milelix.Barcode1D.Encoding.Windows.WPF
                             // and the leftover comparison then counts them against this n.
                             if (wm > wn * 3) wm = wn * 3;
                             var w = wt - barWidthCounts[0] * wn - barWidthCounts[1] * wm;
-                            if (wminmax > w)
+                            if (leastLeftover > w)
                             {
-                                wminmax = w;
+                                leastLeftover = w;
                                 barShownWidths[0] = wn;
                                 barShownWidths[1] = wm;
                             }
