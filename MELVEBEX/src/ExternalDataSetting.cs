@@ -215,8 +215,7 @@ namespace MELVEBEX
 		{
 			theDataManager = dataManager;
 
-			int count = 5;
-			for (int index = 0; index <= count; index++)
+			for (int index = 0; index <= (int)ExternalDataType.ODBC; index++)
 			{
 				m_type2TypeData[(ExternalDataType)index] = new DataTypeData((ExternalDataType)index);
 			}

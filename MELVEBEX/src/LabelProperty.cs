@@ -196,14 +196,14 @@ namespace MELVEBEX
             {
                 // 255 is the registered default, so assigning it clears the local value and leaves
                 // no stored override.
-                if (value != 255)
+                if (value != PrinterSetting.SameAsPrinter)
                     this.SetValue(PrintQualityProperty, value);
                 else
                     this.ClearValue(PrintQualityProperty);
             }
         }
         public static readonly DependencyProperty PrintQualityProperty =
-            DependencyProperty.Register("PrintQuality", typeof(int), typeof(LabelProperty), new UIPropertyMetadata(255));
+            DependencyProperty.Register("PrintQuality", typeof(int), typeof(LabelProperty), new UIPropertyMetadata(PrinterSetting.SameAsPrinter));
 
         /// <summary>
         /// 标签打印浓度。
@@ -215,14 +215,14 @@ namespace MELVEBEX
             set
             {
                 // As with PrintQuality, 255 is the default and clears the stored value.
-                if (value != 255)
+                if (value != PrinterSetting.SameAsPrinter)
                     this.SetValue(DarknessAdjustProperty, value);
                 else
                     this.ClearValue(DarknessAdjustProperty);
             }
         }
         public static readonly DependencyProperty DarknessAdjustProperty =
-            DependencyProperty.Register("DarknessAdjust", typeof(int), typeof(LabelProperty), new UIPropertyMetadata(255));
+            DependencyProperty.Register("DarknessAdjust", typeof(int), typeof(LabelProperty), new UIPropertyMetadata(PrinterSetting.SameAsPrinter));
 
         /// <summary>
         /// 标签打印速度。
@@ -234,14 +234,14 @@ namespace MELVEBEX
             set
             {
                 // As with PrintQuality, 255 is the default and clears the stored value.
-                if (value != 255)
+                if (value != PrinterSetting.SameAsPrinter)
                     this.SetValue(SpeedAdjustProperty, value);
                 else
                     this.ClearValue(SpeedAdjustProperty);
             }
         }
         public static readonly DependencyProperty SpeedAdjustProperty =
-            DependencyProperty.Register("SpeedAdjust", typeof(int), typeof(LabelProperty), new UIPropertyMetadata(255));
+            DependencyProperty.Register("SpeedAdjust", typeof(int), typeof(LabelProperty), new UIPropertyMetadata(PrinterSetting.SameAsPrinter));
 
 
         #endregion

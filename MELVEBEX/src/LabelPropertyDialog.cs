@@ -115,27 +115,27 @@ namespace MELVEBEX
 			// A stored 255 means "Printer default" (index 0), and a stored value n maps to index n
 			// + 1. A value outside the list leaves the XAML selection as it is. Darkness and speed
 			// below follow the same rule, and btnOK_Click reverses it.
-			if (labelProperty.PrintQuality == 255)
+			if (labelProperty.PrintQuality == PrinterSetting.SameAsPrinter)
 				cboPrintQuality.SelectedIndex = 0;
-			else if (labelProperty.PrintQuality <= 2)
+			else if (labelProperty.PrintQuality <= PrinterSetting.MaxPrintQuality)
 				cboPrintQuality.SelectedIndex = labelProperty.PrintQuality + 1;
 
 			#endregion
 
 			#region cboPrintDarkness
 
-			if (labelProperty.DarknessAdjust == 255)
+			if (labelProperty.DarknessAdjust == PrinterSetting.SameAsPrinter)
 				cboPrintDarkness.SelectedIndex = 0;
-			else if (labelProperty.DarknessAdjust <= 19)
+			else if (labelProperty.DarknessAdjust <= PrinterSetting.MaxPrintDarkness)
 				cboPrintDarkness.SelectedIndex = labelProperty.DarknessAdjust + 1;
 
 			#endregion
 
 			#region cboPrintSpeed
 
-			if (labelProperty.SpeedAdjust == 255)
+			if (labelProperty.SpeedAdjust == PrinterSetting.SameAsPrinter)
 				cboPrintSpeed.SelectedIndex = 0;
-			else if (labelProperty.SpeedAdjust <= 4)
+			else if (labelProperty.SpeedAdjust <= PrinterSetting.MaxPrintSpeed)
 				cboPrintSpeed.SelectedIndex = labelProperty.SpeedAdjust + 1;
 
 			#endregion
@@ -376,9 +376,9 @@ namespace MELVEBEX
 					// added before rounding. For example, 1181 px / 300 * 25.4 = 99.99, plus 0.1
 					// gives 100.09, which rounds to 100.
 					txtLabelWidth.Text = MyLengthHelper.ToString(
-						Math.Round((source.PixelWidth / ImageFileDpiX) * 25.4 + 0.1));
+						Math.Round((source.PixelWidth / ImageFileDpiX) * LabelProperty.mmPerInch + 0.1));
 					txtLabelHeight.Text = MyLengthHelper.ToString(
-						Math.Round((source.PixelHeight / ImageFileDpiY) * 25.4 + 0.1));
+						Math.Round((source.PixelHeight / ImageFileDpiY) * LabelProperty.mmPerInch + 0.1));
 				}
 			}
 			catch
@@ -576,15 +576,15 @@ namespace MELVEBEX
 				labelProperty.LabelHeight = txtLabelHeight.GetLength();
 				labelProperty.PrintDirection = (PrintDirection)cboPrintDirection.SelectedIndex;
 				if (cboPrintQuality.SelectedIndex == 0)
-					labelProperty.PrintQuality = 255;
+					labelProperty.PrintQuality = PrinterSetting.SameAsPrinter;
 				else
 					labelProperty.PrintQuality = cboPrintQuality.SelectedIndex - 1;
 				if (cboPrintDarkness.SelectedIndex == 0)
-					labelProperty.DarknessAdjust = 255;
+					labelProperty.DarknessAdjust = PrinterSetting.SameAsPrinter;
 				else
 					labelProperty.DarknessAdjust = cboPrintDarkness.SelectedIndex - 1;
 				if (cboPrintSpeed.SelectedIndex == 0)
-					labelProperty.SpeedAdjust = 255;
+					labelProperty.SpeedAdjust = PrinterSetting.SameAsPrinter;
 				else
 					labelProperty.SpeedAdjust = cboPrintSpeed.SelectedIndex - 1;
 				switch (cboGapType.SelectedIndex)
@@ -671,20 +671,20 @@ namespace MELVEBEX
 						// case leaves the current direction selected.
 						switch ((PaperFlags)(paperInfo.paperFlags & 0x06))
 						{
-							case PaperFlags.PF_ROTATE_NORMAL: cboPrintDirection.SelectedIndex = 0; break;
-							case PaperFlags.PF_ROTATE_RL90: cboPrintDirection.SelectedIndex = 1; break;
-							case PaperFlags.PF_ROTATE_180: cboPrintDirection.SelectedIndex = 3; break;
-							case PaperFlags.PF_ROTATE_LR90: cboPrintDirection.SelectedIndex = 2; break;
+							case PaperFlags.PF_ROTATE_NORMAL: cboPrintDirection.SelectedIndex = (int)PrintDirection.Horizontal; break;
+							case PaperFlags.PF_ROTATE_RL90: cboPrintDirection.SelectedIndex = (int)PrintDirection.RotateLeft90; break;
+							case PaperFlags.PF_ROTATE_180: cboPrintDirection.SelectedIndex = (int)PrintDirection.Rotate180; break;
+							case PaperFlags.PF_ROTATE_LR90: cboPrintDirection.SelectedIndex = (int)PrintDirection.RotateRight90; break;
 						}
 
-						if (paperInfo.thickAdjust == 255)
+						if (paperInfo.thickAdjust == PrinterSetting.SameAsPrinter)
 							cboPrintDarkness.SelectedIndex = 0;
-						else if (paperInfo.thickAdjust >= 0 && paperInfo.thickAdjust <= 19)
+						else if (paperInfo.thickAdjust >= 0 && paperInfo.thickAdjust <= PrinterSetting.MaxPrintDarkness)
 							cboPrintDarkness.SelectedIndex = paperInfo.thickAdjust + 1;
 
-						if (paperInfo.speedAdjust == 255)
+						if (paperInfo.speedAdjust == PrinterSetting.SameAsPrinter)
 							cboPrintSpeed.SelectedIndex = 0;
-						else if (paperInfo.speedAdjust >= 0 && paperInfo.speedAdjust <= 4)
+						else if (paperInfo.speedAdjust >= 0 && paperInfo.speedAdjust <= PrinterSetting.MaxPrintSpeed)
 							cboPrintSpeed.SelectedIndex = paperInfo.speedAdjust + 1;
 
 						// The bits in 0xE1 pick the media type. Any combination not listed falls

@@ -40,25 +40,25 @@ namespace MELVEBEX
             // default selected.
             if (JobSetting.PrinterSetting.PrintQuality != null)
             {
-                if (JobSetting.PrinterSetting.PrintQuality.Value == 255)
+                if (JobSetting.PrinterSetting.PrintQuality.Value == PrinterSetting.SameAsPrinter)
                     cboPrintQuality.SelectedIndex = 0;
-                else if (JobSetting.PrinterSetting.PrintQuality.Value <= 2)
+                else if (JobSetting.PrinterSetting.PrintQuality.Value <= PrinterSetting.MaxPrintQuality)
                     cboPrintQuality.SelectedIndex = JobSetting.PrinterSetting.PrintQuality.Value + 1;
             }
             // Same mapping as quality: 255 is item 0, darkness 0..19 shows at index value + 1.
             if (JobSetting.PrinterSetting.PrintDarkness != null)
             {
-                if (JobSetting.PrinterSetting.PrintDarkness.Value == 255)
+                if (JobSetting.PrinterSetting.PrintDarkness.Value == PrinterSetting.SameAsPrinter)
                     cboPrintDarkness.SelectedIndex = 0;
-                else if (JobSetting.PrinterSetting.PrintDarkness.Value <= 19)
+                else if (JobSetting.PrinterSetting.PrintDarkness.Value <= PrinterSetting.MaxPrintDarkness)
                     cboPrintDarkness.SelectedIndex = JobSetting.PrinterSetting.PrintDarkness.Value + 1;
             }
             // Same mapping: 255 is item 0, speed 0..4 shows at index value + 1.
             if (JobSetting.PrinterSetting.PrintSpeed != null)
             {
-                if (JobSetting.PrinterSetting.PrintSpeed.Value == 255)
+                if (JobSetting.PrinterSetting.PrintSpeed.Value == PrinterSetting.SameAsPrinter)
                     cboPrintSpeed.SelectedIndex = 0;
-                else if (JobSetting.PrinterSetting.PrintSpeed.Value <= 4)
+                else if (JobSetting.PrinterSetting.PrintSpeed.Value <= PrinterSetting.MaxPrintSpeed)
                     cboPrintSpeed.SelectedIndex = JobSetting.PrinterSetting.PrintSpeed.Value + 1;
             }
 
@@ -125,17 +125,17 @@ namespace MELVEBEX
             // Reverse of the load mapping: index 0 stores 255, index n stores n - 1. Example:
             // darkness item 6 stores 5.
             if (cboPrintQuality.SelectedIndex == 0)
-                JobSetting.PrinterSetting.PrintQuality = 255;
+                JobSetting.PrinterSetting.PrintQuality = PrinterSetting.SameAsPrinter;
             else
                 JobSetting.PrinterSetting.PrintQuality = cboPrintQuality.SelectedIndex - 1;
 
             if (cboPrintDarkness.SelectedIndex == 0)
-                JobSetting.PrinterSetting.PrintDarkness = 255;
+                JobSetting.PrinterSetting.PrintDarkness = PrinterSetting.SameAsPrinter;
             else
                 JobSetting.PrinterSetting.PrintDarkness = cboPrintDarkness.SelectedIndex - 1;
 
             if (cboPrintSpeed.SelectedIndex == 0)
-                JobSetting.PrinterSetting.PrintSpeed = 255;
+                JobSetting.PrinterSetting.PrintSpeed = PrinterSetting.SameAsPrinter;
             else
                 JobSetting.PrinterSetting.PrintSpeed = cboPrintSpeed.SelectedIndex - 1;
                 

@@ -92,8 +92,8 @@ namespace MELVEBEX
 			{
 				// Millimetres to dots: 50 mm at 203 dpi gives 50*203/25.4 + 0.1 = 399.7, stored as
 				// 399.
-				this.PageWidth = (int)(prop.LabelWidth * dpiX / 25.4 + 0.1);
-				this.PageHeight = (int)(prop.LabelHeight * dpiY / 25.4 + 0.1);
+				this.PageWidth = (int)(prop.LabelWidth * dpiX / LabelProperty.mmPerInch + 0.1);
+				this.PageHeight = (int)(prop.LabelHeight * dpiY / LabelProperty.mmPerInch + 0.1);
 			}
 
 			this.Direction = prop.PrintDirection;
