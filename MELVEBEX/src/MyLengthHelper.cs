@@ -25,11 +25,11 @@ namespace MELVEBEX
         {
             // Truncates toward minus infinity at two decimals, for example 1.239 → 123.9 → 123 →
             // 1.23. Ceiling rounds 1.231 up to 1.24 in the same way.
-            return (double)Math.Floor(x * 100) / 100;
+            return Math.Floor(x * 100) / 100;
         }
         public static double Ceiling(double x)
         {
-            return (double)Math.Ceiling(x * 100) / 100;
+            return Math.Ceiling(x * 100) / 100;
         }
 
         public static string ToString(double x)
