@@ -41,7 +41,7 @@ namespace MELVEBEX
                     {
                         priority[i] = 8;
                     }
-                    else if (IsPrtDataPrinter(printerNames[i]) == true)
+                    else if (IsPrtDataPrinter(printerNames[i]))
                     {
                         priority[i] = 7;
                     }
