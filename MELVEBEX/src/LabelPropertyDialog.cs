@@ -612,11 +612,11 @@ namespace MELVEBEX
 		{
 			// Only a paper item returns a path. Groups, the user-defined item and no selection all
 			// return null.
-			var ret = cboLabelType.SelectedItem as FrameworkElement;
-			if (ret == null)
+			var selected = cboLabelType.SelectedItem as FrameworkElement;
+			if (selected == null)
 				return null;
 
-			var item = ret.Tag as Item;
+			var item = selected.Tag as Item;
 			if (item != null)
 				return item.Path;
 

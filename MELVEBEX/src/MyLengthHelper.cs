@@ -34,10 +34,10 @@ namespace MELVEBEX
 
         public static string ToString(double x)
         {
-            return ToString(x, TSDL.Digital_2);
+            return ToString(x, DecimalPlaces.Digital_2);
         }
 
-        public static string ToString(double x, TSDL digitalLen)
+        public static string ToString(double x, DecimalPlaces digitalLen)
         {
             // The sign is removed first, so rounding works on the magnitude and the minus sign is
             // added back at the end.
@@ -50,7 +50,7 @@ namespace MELVEBEX
             string sResult;
             switch (digitalLen)
             {
-                case TSDL.Digital_0:
+                case DecimalPlaces.Digital_0:
                     {// 小数点后（0）位
 
                         // Adding 0.5 before truncating rounds halves up, so 2.5 gives 3.
@@ -58,7 +58,7 @@ namespace MELVEBEX
                         sResult = string.Format("{0}", y);
                         break;
                     }
-                case TSDL.Digital_1:
+                case DecimalPlaces.Digital_1:
                     {// 小数点后（1）位
 
                         Int64 y = (Int64)(x * 10 + 0.5f);
@@ -72,7 +72,7 @@ namespace MELVEBEX
                         }
                         break;
                     }
-                case TSDL.Digital_2://默认，显示
+                case DecimalPlaces.Digital_2://默认，显示
                 default:
                     {// 小数点后（2）位
 
@@ -137,7 +137,7 @@ namespace MELVEBEX
         /// Selects the number of decimal places. Any value outside these three is formatted with
         /// two decimals by the default branch.
         /// </summary>
-        public enum TSDL
+        public enum DecimalPlaces
         {
             Digital_0 = 0,
             Digital_1 = 1,

@@ -194,8 +194,8 @@ namespace MELVEBEX
 
 				for (int i = 0; i < Items.Count; i++)
 				{
-					String sS = Items[i] as string ;
-					if (sS.StartsWith(value, StringComparison.OrdinalIgnoreCase) || value.StartsWith(sS, StringComparison.OrdinalIgnoreCase))
+					String printer = Items[i] as string ;
+					if (printer.StartsWith(value, StringComparison.OrdinalIgnoreCase) || value.StartsWith(printer, StringComparison.OrdinalIgnoreCase))
 					{
 						SelectedIndex = i;
 						return;

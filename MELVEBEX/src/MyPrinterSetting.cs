@@ -186,10 +186,10 @@ namespace MELVEBEX
                 // right is part of it, and when that request fails, the second attempt below asks
                 // for default access instead.
                 printerDefaults.DesiredAccess = PRINTER_ALL_ACCESS;
-                int iError = OpenPrinter(printerName, ref hPrinter, ref printerDefaults);
+                int opened = OpenPrinter(printerName, ref hPrinter, ref printerDefaults);
                 // Success requires both a nonzero result and a nonzero handle. Exceptions from the
                 // call are swallowed, so the fallback always gets its turn.
-                if (0 != iError && IntPtr.Zero != hPrinter)
+                if (0 != opened && IntPtr.Zero != hPrinter)
                 {
                     return hPrinter;
                 }
@@ -202,10 +202,10 @@ namespace MELVEBEX
             try
             {
                 //弱一点的权限
-                int iError = OpenPrinter(printerName, ref hPrinter, IntPtr.Zero);
+                int opened = OpenPrinter(printerName, ref hPrinter, IntPtr.Zero);
                 // Passing IntPtr.Zero as the defaults gives the spooler's default access. If both
                 // attempts fail, IntPtr.Zero is returned.
-                if (0 != iError && IntPtr.Zero != hPrinter)
+                if (0 != opened && IntPtr.Zero != hPrinter)
                 {
                     return hPrinter;
                 }

@@ -25,9 +25,9 @@ namespace MELVEBEX
                 if (splitPos >= 0)
                 {
                     // Upper-casing makes the hive name match regardless of case.
-                    string hkey = name.Substring(0, splitPos).ToUpper();
+                    string hiveName = name.Substring(0, splitPos).ToUpper();
                     string subKeyName = name.Substring(splitPos + 1);
-                    switch (hkey)
+                    switch (hiveName)
                     {
                         case "HKEY_CLASSES_ROOT": hKey = Registry.ClassesRoot; break;
                         case "HKEY_CURRENT_CONFIG": hKey = Registry.CurrentConfig; break;
