@@ -15,7 +15,7 @@ namespace MELVEBEX
         /// <param name="x"></param>
         /// <param name="y"></param>
         /// <returns></returns>
-        public static new bool Equals(double x, double y)
+        public static bool Equals(double x, double y)
         {
             // The tolerance absorbs floating-point error: 0.1 + 0.2 and 0.3 compare equal. The
             // static method hides object.Equals for calls with two doubles.
