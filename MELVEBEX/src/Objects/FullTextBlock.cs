@@ -498,8 +498,8 @@ namespace MELVEBEX.Objects
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public bool FontBold
 		{
-			get { return TextDecorations.FontBold; }
-			set { TextDecorations.FontBold = value; }
+			get { return fontStyleHelper.FontBold; }
+			set { fontStyleHelper.FontBold = value; }
 		}
 
 		/// <summary>
@@ -508,8 +508,8 @@ namespace MELVEBEX.Objects
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public bool FontItalic
 		{
-			get { return TextDecorations.FontItalic; }
-			set { TextDecorations.FontItalic = value; }
+			get { return fontStyleHelper.FontItalic; }
+			set { fontStyleHelper.FontItalic = value; }
 		}
 
 		[Browsable(true), EditorBrowsable(EditorBrowsableState.Always), Category("Text"), Description("下划线")]
@@ -528,7 +528,7 @@ namespace MELVEBEX.Objects
 		protected static void OnUnderlineChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			FullTextBlock s = d as FullTextBlock;
-			s.TextDecorations.Underline = (bool)e.NewValue;
+			s.fontStyleHelper.Underline = (bool)e.NewValue;
 			s.InvalidateVisual();
 		}
 
@@ -544,11 +544,11 @@ namespace MELVEBEX.Objects
 		protected static void OnStrikethroughChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			FullTextBlock s = d as FullTextBlock;
-			s.TextDecorations.Strikethrough = (bool)e.NewValue;
+			s.fontStyleHelper.Strikethrough = (bool)e.NewValue;
 			s.InvalidateVisual();
 		}
 
-		protected FontStyleHelper TextDecorations;
+		protected FontStyleHelper fontStyleHelper;
 
 		static FullTextBlock()
 		{
@@ -569,7 +569,7 @@ namespace MELVEBEX.Objects
 		{
 			// The helper must exist before any property callback runs, because FontBold,
 			// FontItalic, Underline and GetFormattedText all go through it.
-			TextDecorations = new FontStyleHelper(this);
+			fontStyleHelper = new FontStyleHelper(this);
 			Loaded += FullTextBlock_Loaded;
 		}
 
@@ -602,9 +602,9 @@ namespace MELVEBEX.Objects
 			// Always measured left to right in the current culture with the element's typeface, so
 			// all segments share one font.
 			FormattedText result = new FormattedText(Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), fontSize, Foreground);
-			if (TextDecorations.TextDecorations != null)
+			if (fontStyleHelper.TextDecorations != null)
 			{
-				result.SetTextDecorations(TextDecorations.TextDecorations);
+				result.SetTextDecorations(fontStyleHelper.TextDecorations);
 			}
 
 			return result;
