@@ -619,10 +619,10 @@ namespace MELVEBEX.Objects
 			DrawnLines lines = GetDrawnTexts(LineMode, GetFontSize());
 			if (lines.Count > 0)
 			{
-				double originX = 0;
-				double originY = 0;
-				double x = 0, y = 0;
-				double x2, y2;
+				double left = 0;
+				double stepX = 0;
+				double top = 0, stepY = 0;
+				double columnLeft, lineTop;
 				double widthZoom = WidthZoom;
 				bool hasZoom = !MyLengthHelper.Equals(widthZoom, 1.0);
 				if (!hasZoom)
@@ -645,63 +645,63 @@ namespace MELVEBEX.Objects
 						{
 							case HorizontalAlignment.Center:
 								{
-									originX = (ActualWidth / widthZoom - drawnRect.Width) / 2;
+									left = (ActualWidth / widthZoom - drawnRect.Width) / 2;
 								}
 								break;
 							case HorizontalAlignment.Right:
 								{
-									originX = ActualWidth / widthZoom - drawnRect.Width;
+									left = ActualWidth / widthZoom - drawnRect.Width;
 								}
 								break;
 							case HorizontalAlignment.Stretch:
 								{
 									if (lines.Count <= 1)
 									{
-										originX = (ActualWidth / widthZoom - drawnRect.Width) / 2;
+										left = (ActualWidth / widthZoom - drawnRect.Width) / 2;
 									}
 									else
 									{
-										// With several columns, originY holds the extra gap added
+										// With several columns, stepX holds the extra gap added
 										// after each column. Example: width 100, zoom 1, block
 										// width 70 and 4 columns give 10 per gap.
-										originY = (ActualWidth / widthZoom - drawnRect.Width) / (lines.Count - 1);
+										stepX = (ActualWidth / widthZoom - drawnRect.Width) / (lines.Count - 1);
 									}
 								}
 								break;
 							case HorizontalAlignment.Left:
 							default:
 								{
-									//eq originX = 0
+									//eq left = 0
 								}
 								break;
 						}
 						foreach (DrawnLine dtl in lines.lines)
 						{
-							x = y = 0;
+							top = stepY = 0;
 							switch (VerticalContentAlignment)
 							{
 								case VerticalAlignment.Center:
 									{
-										x = (ActualHeight - dtl.drawnRect.Height) / 2;
+										top = (ActualHeight - dtl.drawnRect.Height) / 2;
 									}
 									break;
 								case VerticalAlignment.Bottom:
 									{
-										x = ActualHeight - dtl.drawnRect.Height;
+										top = ActualHeight - dtl.drawnRect.Height;
 									}
 									break;
 								case VerticalAlignment.Stretch:
 									{
 										if (dtl.segments.Count <= 1)
 										{
-											x = (ActualHeight - dtl.drawnRect.Height) / 2;
+											top = (ActualHeight - dtl.drawnRect.Height) / 2;
 										}
 										else
 										{
-											// Here x is the column's top offset and y the extra
+											// Here top is the column's top offset and stepY the extra
 											// gap between its characters, taken from the column's
 											// own height.
-											y = (ActualHeight - dtl.drawnRect.Height) / (dtl.Count - 1);
+											stepY = (ActualHeight - dtl.drawnRect.Height) / (dtl.Count - 1);
 										}
 									}
 									break;
@@ -712,13 +712,13 @@ namespace MELVEBEX.Objects
 									break;
 							}
 
-							x2 = originX + dtl.drawnRect.X;
+							columnLeft = left + dtl.drawnRect.X;
 							foreach (DrawnSegment ds in dtl.segments)
 							{
-								drawingContext.DrawText(ds.text, new Point(x2 + ds.drawnRect.X, x + ds.drawnRect.Y));
-								x += y;
+								drawingContext.DrawText(ds.text, new Point(columnLeft + ds.drawnRect.X, top + ds.drawnRect.Y));
+								top += stepY;
 							}
-							originX += originY;
+							left += stepX;
 						}
 					}
 					else
@@ -728,23 +728,23 @@ namespace MELVEBEX.Objects
 						{
 							case VerticalAlignment.Center:
 								{
-									x = (ActualHeight - drawnRect.Height) / 2;
+									top = (ActualHeight - drawnRect.Height) / 2;
 								}
 								break;
 							case VerticalAlignment.Bottom:
 								{
-									x = ActualHeight - drawnRect.Height;
+									top = ActualHeight - drawnRect.Height;
 								}
 								break;
 							case VerticalAlignment.Stretch:
 								{
 									if (lines.Count <= 1)
 									{
-										x = (ActualHeight - drawnRect.Height) / 2;
+										top = (ActualHeight - drawnRect.Height) / 2;
 									}
 									else
 									{
-										y = (ActualHeight - drawnRect.Height) / (lines.Count - 1);
+										stepY = (ActualHeight - drawnRect.Height) / (lines.Count - 1);
 									}
 								}
 								break;
@@ -757,50 +757,50 @@ namespace MELVEBEX.Objects
 
 						foreach (DrawnLine dtl in lines.lines)
 						{
-							originX = originY = 0;
+							left = stepX = 0;
 
 							//水平方向的对齐处理
 							switch (HorizontalContentAlignment)
 							{
 								case HorizontalAlignment.Center:
 									{
-										originX = (ActualWidth / widthZoom - dtl.drawnRect.Width) / 2;
+										left = (ActualWidth / widthZoom - dtl.drawnRect.Width) / 2;
 									}
 									break;
 								case HorizontalAlignment.Right:
 									{
-										originX = ActualWidth / widthZoom - dtl.drawnRect.Width;
+										left = ActualWidth / widthZoom - dtl.drawnRect.Width;
 									}
 									break;
 								case HorizontalAlignment.Stretch:
 									{
 										if (dtl.segments.Count <= 1)
 										{
-											originX = (ActualWidth / widthZoom - dtl.drawnRect.Width) / 2;
+											left = (ActualWidth / widthZoom - dtl.drawnRect.Width) / 2;
 										}
 										else
 										{
 											// Horizontal Stretch spreads the line's spare width
-											// between its characters as an extra step, in originY.
-											originY = (ActualWidth / widthZoom - dtl.drawnRect.Width) / (dtl.Count - 1);
+											// between its characters as an extra step, in stepX.
+											stepX = (ActualWidth / widthZoom - dtl.drawnRect.Width) / (dtl.Count - 1);
 										}
 									}
 									break;
 								case HorizontalAlignment.Left:
 								default:
 									{
-										//eq originX = 0
+										//eq left = 0
 									}
 									break;
 							}
 
-							y2 = x + dtl.drawnRect.Y;
+							lineTop = top + dtl.drawnRect.Y;
 							foreach (DrawnSegment ds in dtl.segments)
 							{
-								drawingContext.DrawText(ds.text, new Point(originX + ds.drawnRect.X, y2 + ds.drawnRect.Y));
-								originX += originY;
+								drawingContext.DrawText(ds.text, new Point(left + ds.drawnRect.X, lineTop + ds.drawnRect.Y));
+								left += stepX;
 							}
-							x += y;
+							top += stepY;
 						}
 					}
 				}
