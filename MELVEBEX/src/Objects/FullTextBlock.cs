@@ -289,7 +289,7 @@ namespace MELVEBEX.Objects
 		{
 			if (string.IsNullOrEmpty(Text) == false)
 			{
-				double oldVNeed = fontSize / GetFontSize();
+				double sizeRatio = fontSize / GetFontSize();
 				_fontSize = -1.0;
 				DrawnLines lines = GetDrawnTexts(LineMode, fontSize);
 				if (lines.Count > 0)
@@ -301,7 +301,7 @@ namespace MELVEBEX.Objects
 				// taken from the measurement.
 				if (preferSize != null && LineMode == TextLineMode.MultiLine)
 				{
-					preferSize = new Size(ActualWidth * oldVNeed, preferSize.Value.Height);
+					preferSize = new Size(ActualWidth * sizeRatio, preferSize.Value.Height);
 				}
 			}
 
@@ -597,11 +597,11 @@ namespace MELVEBEX.Objects
 			}
 		}
 
-		protected FormattedText GetFormattedText(string Text, double fontSize)
+		protected FormattedText GetFormattedText(string text, double fontSize)
 		{
 			// Always measured left to right in the current culture with the element's typeface, so
 			// all segments share one font.
-			FormattedText result = new FormattedText(Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), fontSize, Foreground);
+			FormattedText result = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), fontSize, Foreground);
 			if (fontStyleHelper.TextDecorations != null)
 			{
 				result.SetTextDecorations(fontStyleHelper.TextDecorations);
@@ -825,35 +825,35 @@ namespace MELVEBEX.Objects
 		/// Builds positioned character segments. Each '\n'-separated line becomes a row in
 		/// SingleLine, wraps in MultiLine, or becomes one vertical column in Couplet.
 		/// </summary>
-		protected virtual DrawnLines GetDrawnTexts(string Text, TextLineMode lineMode, double fontSize)
+		protected virtual DrawnLines GetDrawnTexts(string text, TextLineMode lineMode, double fontSize)
 		{
 			DrawnLines result = new DrawnLines(lineMode);
 
 			//字符行处理——替换'\r\r\n','\r\n','\r'为'\n'
-			Text = Text.Replace("\r\r\n", "\n");
-			Text = Text.Replace("\r\n", "\n");
-			Text = Text.Replace("\r", "\n");
+			text = text.Replace("\r\r\n", "\n");
+			text = text.Replace("\r\n", "\n");
+			text = text.Replace("\r", "\n");
 
-			string Text2;
+			string lineText;
 			FormattedText ft;
 			DrawnLine dtl;
 			DrawnSegment ds;
-			double cItemSpace;
+			double charSpace;
 			double x, maxWidth;
 			// Each pass takes the text up to the next '\n' and resumes after it. The pass that
 			// finds no '\n' takes the rest and ends the loop.
-			for (int i = 0, index = 0; i < Text.Length; i = index + 1)
+			for (int i = 0, index = 0; i < text.Length; i = index + 1)
 			{
-				index = Text.IndexOf('\n', i);
-				Text2 = index < 0 ? Text.Substring(i) : Text.Substring(i, index - i);
+				index = text.IndexOf('\n', i);
+				lineText = index < 0 ? text.Substring(i) : text.Substring(i, index - i);
 
 				x = 0;
 				dtl = new DrawnLine();
 
-				if (Text2.Length <= 0)
+				if (lineText.Length <= 0)
 				{
 					// An empty line is laid out as a space so it still takes one line of height.
-					Text2 = " ";
+					lineText = " ";
 				}
 
 				switch (lineMode)
@@ -862,8 +862,8 @@ namespace MELVEBEX.Objects
 						{
 							// Spacing is divided by the zoom because rendering scales horizontally
 							// by WidthZoom, which makes the drawn gap equal CharSpace.
-							cItemSpace = CharSpace / WidthZoom;
-							foreach (char c in Text2)
+							charSpace = CharSpace / WidthZoom;
+							foreach (char c in lineText)
 							{
 								ft = GetFormattedText(new String(c, 1), fontSize);
 								ds = new DrawnSegment(ft);
@@ -871,15 +871,15 @@ namespace MELVEBEX.Objects
 								ds.drawnRect.X = x;
 								dtl.Add(ds);
 								dtl.drawnRect.Union(ds.drawnRect);
-								x += cItemSpace + ds.drawnRect.Width;
+								x += charSpace + ds.drawnRect.Width;
 							}
 						}
 						break;
 					case TextLineMode.MultiLine://保留原有换行，对宽度超限的进行换行
 						{
-							cItemSpace = CharSpace / WidthZoom;
+							charSpace = CharSpace / WidthZoom;
 							maxWidth = ActualWidth / WidthZoom;
-							foreach (char c in Text2)
+							foreach (char c in lineText)
 							{
 								ft = GetFormattedText(new String(c, 1), fontSize);
 								ds = new DrawnSegment(ft);
@@ -896,7 +896,7 @@ namespace MELVEBEX.Objects
 								ds.drawnRect.X = x;
 								dtl.Add(ds);
 								dtl.drawnRect.Union(ds.drawnRect);
-								x += cItemSpace + ds.drawnRect.Width;
+								x += charSpace + ds.drawnRect.Width;
 							}
 						}
 						break;
@@ -905,8 +905,8 @@ namespace MELVEBEX.Objects
 							// Columns stack characters vertically, and vertical distances are not
 							// scaled, so spacing is used as given and x tracks the vertical
 							// position.
-							cItemSpace = CharSpace;
-							foreach (char c in Text2)
+							charSpace = CharSpace;
+							foreach (char c in lineText)
 							{
 								ft = GetFormattedText(new String(c, 1), fontSize);
 								ds = new DrawnSegment(ft);
@@ -914,7 +914,7 @@ namespace MELVEBEX.Objects
 								ds.drawnRect.Y = x;
 								dtl.Add(ds);
 								dtl.drawnRect.Union(ds.drawnRect);
-								x += cItemSpace + ds.drawnRect.Height;
+								x += charSpace + ds.drawnRect.Height;
 							}
 						}
 						break;
@@ -938,7 +938,7 @@ namespace MELVEBEX.Objects
 			}
 			// A trailing break ends the loop without a final pass, so a blank line is added here
 			// to keep its height. For example, "ab\n" yields "ab" plus one blank line.
-			if (Text.EndsWith("\n"))
+			if (text.EndsWith("\n"))
 			{
 				ft = GetFormattedText(" ", fontSize);
 				result.Add(new DrawnLine(ft));
