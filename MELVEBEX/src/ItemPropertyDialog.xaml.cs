@@ -193,13 +193,13 @@ namespace MELVEBEX
                 return;
 
             // Relies on a tab always being selected and on every tab's Tag holding its page.
-            Type tabCtrlType = (tabCtrl.SelectedItem as TabItem).Tag.GetType();
-            s_LastSelectedTab[item.Content.GetType()] = tabCtrlType;
+            Type pageType = (tabCtrl.SelectedItem as TabItem).Tag.GetType();
+            s_LastSelectedTab[item.Content.GetType()] = pageType;
         }
 
-        protected bool SelectTab(Type contentType) {
+        protected bool SelectTab(Type pageType) {
             foreach (TabItem tabItem in tabCtrl.Items) {
-                if (tabItem.Tag.GetType().Equals(contentType)) {
+                if (tabItem.Tag.GetType().Equals(pageType)) {
                     tabItem.IsSelected = true;
                     return true;
                 }

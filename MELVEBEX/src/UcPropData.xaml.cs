@@ -350,11 +350,11 @@ namespace MELVEBEX {
         return;
 
       // Only the typed kinds store the edited text. Other kinds derive their text.
-      var val = m_CurrProperty.DataType;
-      if(val == DataType.Const
-        || val == DataType.Sequence
-        || val == DataType.Document
-        || val == DataType.System) {
+      var dataType = m_CurrProperty.DataType;
+      if(dataType == DataType.Const
+        || dataType == DataType.Sequence
+        || dataType == DataType.Document
+        || dataType == DataType.System) {
         m_CurrProperty.DataValue = txtShownData.Text;
       }
       else

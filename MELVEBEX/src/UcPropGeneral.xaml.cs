@@ -20,17 +20,17 @@ namespace MELVEBEX {
       if(!this.ContentIsChanged)
         return UcPPChangeType.None;
 
-      UcPPChangeType t = UcPPChangeType.General;
+      UcPPChangeType changeType = UcPPChangeType.General;
       // Values in millimetres are converted to device-independent units at 96 per inch: 10 mm
       // gives 10 × 96 / 25.4 ≈ 37.8. The comparison is made before SetPos and SetSize change the
       // item.
       if(!MyLengthHelper.Equals(Canvas.GetLeft(Item), txtLeft.GetLength() * 96 / 25.4) ||
         !MyLengthHelper.Equals(Canvas.GetTop(Item), txtTop.GetLength() * 96 / 25.4)) {
-        t |= UcPPChangeType.Position;
+        changeType |= UcPPChangeType.Position;
       }
       if(!MyLengthHelper.Equals(Item.Width, txtWidth.GetLength() * 96 / 25.4) ||
         !MyLengthHelper.Equals(Item.Height, txtHeight.GetLength() * 96 / 25.4)) {
-        t |= UcPPChangeType.Dimension;
+        changeType |= UcPPChangeType.Dimension;
       }
       DesignerCanvas dc = VisualTreeHelper.GetParent(Item) as DesignerCanvas;
       dc.SetPos(Item, txtLeft.GetLength() * 96 / 25.4, txtTop.GetLength() * 96 / 25.4);
@@ -54,10 +54,10 @@ namespace MELVEBEX {
 
 
       // preferSize is left untouched unless the size changed.
-      if(t.HasFlag(UcPPChangeType.Dimension))
+      if(changeType.HasFlag(UcPPChangeType.Dimension))
         preferSize = dc.GetSize(Item);
 
-      return t;
+      return changeType;
     }
  
     public UcPropGeneral() {
