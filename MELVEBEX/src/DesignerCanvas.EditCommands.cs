@@ -274,9 +274,9 @@ namespace MELVEBEX
                 else//复制对象
                 {
                     //以XML方式保存的控件
-                    ArrayList itemsz = GetZOrderSelectedItems();
+                    ArrayList items = GetZOrderSelectedItems();
 
-                    string xamlString = ItemsToXamlContent(itemsz);
+                    string xamlString = ItemsToXamlContent(items);
                     if (!string.IsNullOrEmpty(xamlString))
                     {
                         Clipboard.SetDataObject(xamlString);

@@ -250,18 +250,18 @@ namespace MELVEBEX
 
             // After a delete, the last remaining item in child order is selected, not the first
             // one.
-            DesignerItem firstItem = null;
+            DesignerItem lastItem = null;
             foreach (var c in this.Children)
             {
                 DesignerItem item = c as DesignerItem;
                 if (item != null)
                 {
-                    firstItem = item;
+                    lastItem = item;
                 }
             }
-            if (firstItem != null)
+            if (lastItem != null)
             {
-                SelectItem(firstItem);
+                SelectItem(lastItem);
             }
             UpdateInfoTypes();
         }
@@ -713,12 +713,12 @@ namespace MELVEBEX
             // Center horizontal 为保持不变
             double centerHorizontal = item.CenterHorizontal;
             double centerVertical = item.CenterVertical;
-            double old_width = item.Height;
+            double newWidth = item.Height;
             // This turns the item's bounding box by a quarter turn around its centre. The width
             // and height are swapped and the box is re-centred at the same point. Example: a 40x20
             // box centred at (100,100) becomes 20x40 with its top-left at (90,80).
-            SetPos(item, centerHorizontal - old_width / 2, centerVertical - item.Width / 2);
-            SetSize(item, old_width, item.Width);
+            SetPos(item, centerHorizontal - newWidth / 2, centerVertical - item.Width / 2);
+            SetSize(item, newWidth, item.Width);
         }
 
         public static Size GetItemMinSize(DesignerItem item)
@@ -1081,8 +1081,8 @@ namespace MELVEBEX
                             using (new OverrideBusyCursor())
                             {
                                 ArrayList zSel = GetZOrderSelectedItems();
-                                Point? delta = e.GetPosition(this);
-                                zSel.Add(delta);
+                                Point? pressPoint = e.GetPosition(this);
+                                zSel.Add(pressPoint);
                                 // The mouse point is appended as the last entry of the serialized
                                 // list. On drop, CloneItems reads this trailing Point and places
                                 // the copies at the same offset from the drop point that the

@@ -88,7 +88,7 @@ namespace MELVEBEX
 						continue;
 					// A corner or edge handle stretched along one axis changes only that axis; each
 					// item gets its own info, since ChangePosition writes into it.
-					Objects.ItemPositionChangeInfo cdipInfo = new Objects.ItemPositionChangeInfo(this.VerticalAlignment == VerticalAlignment.Stretch || this.HorizontalAlignment == HorizontalAlignment.Stretch);
+					Objects.ItemPositionChangeInfo changeInfo = new Objects.ItemPositionChangeInfo(this.VerticalAlignment == VerticalAlignment.Stretch || this.HorizontalAlignment == HorizontalAlignment.Stretch);
 					switch (this.VerticalAlignment)
 					{
 						case VerticalAlignment.Top:
@@ -96,15 +96,15 @@ namespace MELVEBEX
 								// A Top handle moves the top edge: Y grows by the delta and height
 								// shrinks by the same amount, keeping the bottom fixed.
 								dragDeltaVertical = Math.Min(e.VerticalChange, minDeltaVertical);
-								cdipInfo.NewY = Canvas.GetTop(i) + dragDeltaVertical;
-								cdipInfo.NewHeight = i.ActualHeight - dragDeltaVertical;
+								changeInfo.NewY = Canvas.GetTop(i) + dragDeltaVertical;
+								changeInfo.NewHeight = i.ActualHeight - dragDeltaVertical;
 								break;
 							}
 						case VerticalAlignment.Bottom:
 							{
 								// The change is negated because dragging down grows the height.
 								dragDeltaVertical = Math.Min(-e.VerticalChange, minDeltaVertical);
-								cdipInfo.NewHeight = i.ActualHeight - dragDeltaVertical;
+								changeInfo.NewHeight = i.ActualHeight - dragDeltaVertical;
 								break;
 							}
 					}
@@ -113,18 +113,18 @@ namespace MELVEBEX
 						case HorizontalAlignment.Left:
 							{
 								dragDeltaHorizontal = Math.Min(e.HorizontalChange, minDeltaHorizontal);
-								cdipInfo.NewX = Canvas.GetLeft(i) + dragDeltaHorizontal;
-								cdipInfo.NewWidth = i.ActualWidth - dragDeltaHorizontal;
+								changeInfo.NewX = Canvas.GetLeft(i) + dragDeltaHorizontal;
+								changeInfo.NewWidth = i.ActualWidth - dragDeltaHorizontal;
 								break;
 							}
 						case HorizontalAlignment.Right:
 							{
 								dragDeltaHorizontal = Math.Min(-e.HorizontalChange, minDeltaHorizontal);
-								cdipInfo.NewWidth = i.ActualWidth - dragDeltaHorizontal;
+								changeInfo.NewWidth = i.ActualWidth - dragDeltaHorizontal;
 								break;
 							}
 					}
-					designerCanvas.ChangePosition(i, cdipInfo);
+					designerCanvas.ChangePosition(i, changeInfo);
 				}
 				e.Handled = true;
 
