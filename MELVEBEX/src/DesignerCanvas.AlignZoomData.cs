@@ -311,9 +311,9 @@ namespace MELVEBEX
       // The angle comes from the command parameter as a string. A non-integer parameter rotates
       // nothing.
       if (!IsLocked && int.TryParse(e.Parameter as string, out angle))
-        foreach (object item in SelectedItems)
-          if (!((DesignerItem)item).IsLocked)
-            ((DesignerItem)item).RotateAngle += angle;
+        foreach (DesignerItem item in SelectedItems)
+          if (!item.IsLocked)
+            item.RotateAngle += angle;
       CommandManager.InvalidateRequerySuggested();
     }
     #endregion    
@@ -493,7 +493,6 @@ namespace MELVEBEX
       if (LabelDpiX <= 0)
         return;
 
-      var viewport = Viewport;
       // A null argument marks a direct initialising call. Resetting the rate makes SetViewZoomRate
       // see a change even when the fitted rate equals the old one.
       if (e == null) //initialize

@@ -670,7 +670,6 @@ namespace MELVEBEX
                 if (item.Content is IFontSize2)
                 {
                     IFontSize2 ctrl = item.Content as IFontSize2;
-                    Control ctrlt = item.Content as Control;
                     Size? size = null;
                     ctrl.SetFontSize(fontSize, ref size);
                     if (size.HasValue)

@@ -490,7 +490,7 @@ namespace MELVEBEX
                 int c = 0;
                 foreach (var child in this.Children)
                 {
-                    if (child as UIElement is DesignerItem)
+                    if (child is DesignerItem)
                     {
                         ++c;
                     }
@@ -504,7 +504,7 @@ namespace MELVEBEX
             {
                 foreach (var child in this.Children)
                 {
-                    if (child as UIElement is DesignerItem)
+                    if (child is DesignerItem)
                     {
                         return true;
                     }
@@ -545,7 +545,7 @@ namespace MELVEBEX
                 int c = 0;
                 foreach (var child in this.Children)
                 {
-                    if (child as UIElement is DesignerItem)
+                    if (child is DesignerItem)
                     {
                         if (index == 0)
                         {

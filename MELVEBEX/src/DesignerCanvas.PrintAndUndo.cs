@@ -792,25 +792,25 @@ namespace MELVEBEX
                         draggingInfo.ChangedFlags |= 1;
                         // The in-place text box is kept aligned with the item it edits while the
                         // item moves or resizes.
-                        if(InPlaceEdit && (object)inPlaceItem == (object)item)
+                        if(InPlaceEdit && inPlaceItem == item)
                             Canvas.SetLeft(inPlaceTextBox, (double)e.NewValue);
                     }
                     else if(e.Property == Canvas.TopProperty)
                     {
                         draggingInfo.ChangedFlags |= 2;
-                        if(InPlaceEdit && (object)inPlaceItem == (object)item)
+                        if(InPlaceEdit && inPlaceItem == item)
                             Canvas.SetTop(inPlaceTextBox, (double)e.NewValue);
                     }
                     else if(e.Property == Control.WidthProperty)
                     {
                         draggingInfo.ChangedFlags |= 4;
-                        if(InPlaceEdit && (object)inPlaceItem == (object)item)
+                        if(InPlaceEdit && inPlaceItem == item)
                             inPlaceTextBox.Width = (double)e.NewValue;
                     }
                     else if(e.Property == Control.HeightProperty)
                     {
                         draggingInfo.ChangedFlags |= 8;
-                        if(InPlaceEdit && (object)inPlaceItem == (object)item)
+                        if(InPlaceEdit && inPlaceItem == item)
                             inPlaceTextBox.Height = (double)e.NewValue;
                     }
                     else

@@ -20,7 +20,7 @@ namespace MELVEBEX
         public MainWindow()
         {
             InitializeComponent();
-            var ww = PapersInfo.PaperLibrary;
+            _ = PapersInfo.PaperLibrary;
             FocusManager.SetFocusedElement(this, MyDesigner);
             SystemInfo.CheckChange();
             swp = new SaveWindowPosition(this, App.RegPath + "MainWindow");
