@@ -90,8 +90,8 @@ namespace MELVEBEX
                     {
                         // LeftAdjust and TopAdjust are in millimetres; 96/25.4 turns them into
                         // device-independent pixels, so 1 mm becomes about 3.78 px.
-                        SetLeft(item, GetLeft(item) + labelProperty.LeftAdjust * 96d / 25.4);
-                        SetTop(item, GetTop(item) + labelProperty.TopAdjust * 96d / 25.4);
+                        SetLeft(item, GetLeft(item) + labelProperty.LeftAdjust * 96d / LabelProperty.mmPerInch);
+                        SetTop(item, GetTop(item) + labelProperty.TopAdjust * 96d / LabelProperty.mmPerInch);
                     }
                 }
 
@@ -104,8 +104,8 @@ namespace MELVEBEX
                     PrintTicket printTicket = printQ.UserPrintTicket ?? printQ.DefaultPrintTicket;
                     // Label sizes are in millimetres; a 50 mm width becomes 50 * 96 / 25.4 ≈
                     // 188.98 px for the page media size.
-                    double labelPixelWidth = labelProperty.LabelWidth * 96d / 25.4;
-                    double labelPixelHeight = labelProperty.LabelHeight * 96d / 25.4;
+                    double labelPixelWidth = labelProperty.LabelWidth * 96d / LabelProperty.mmPerInch;
+                    double labelPixelHeight = labelProperty.LabelHeight * 96d / LabelProperty.mmPerInch;
                     // In landscape the page media size swaps width and height, while the page
                     // canvas keeps the label's own width and height.
                     if(labelProperty.PrintLandscape)

@@ -282,8 +282,8 @@ namespace MELVEBEX
                     labelScaler.IsLandscape = labelProperty.PrintLandscape;
                     // Label sizes are in millimetres and WPF units are 1/96 inch. For example, 50
                     // mm * 96 / 25.4 ≈ 188.98 units.
-                    this.Width = labelProperty.LabelWidth * 96 / 25.4;
-                    this.Height = labelProperty.LabelHeight * 96 / 25.4;
+                    this.Width = labelProperty.LabelWidth * 96 / LabelProperty.mmPerInch;
+                    this.Height = labelProperty.LabelHeight * 96 / LabelProperty.mmPerInch;
 
                     if (BackgroundImage != null)
                     {

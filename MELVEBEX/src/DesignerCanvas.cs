@@ -514,7 +514,7 @@ namespace MELVEBEX
 				{
 					Microsoft.Win32.SaveFileDialog saveFile = new Microsoft.Win32.SaveFileDialog();
 					saveFile.AddExtension = true;
-					saveFile.DefaultExt = ".wdf";
+					saveFile.DefaultExt = App.EditFileExtension;
 					saveFile.Title = Properties.Resources.SaveAsTitle;
 					saveFile.Filter = Properties.Resources.MelvebexFileFilter;
 					// 如果原本未指定檔名, 預設檔名就用指定的圖檔檔名
