@@ -222,7 +222,7 @@ namespace MELVEBEX
       // Sorts a copy so the selection order, which decides the anchor item in the other commands,
       // stays unchanged.
       ArrayList sorted = (ArrayList)SelectedItems.Clone();
-      sorted.Sort(new IItemComparer(ItemHorizontalCenterComparer));
+      sorted.Sort(new ItemComparerAdapter(ItemHorizontalCenterComparer));
 
       // The two outermost items stay put, so fewer than three items leaves nothing to move.
       if (sorted.Count < 3)
@@ -259,7 +259,7 @@ namespace MELVEBEX
     private void AlignSameVerticalGap_Executed(object sender, ExecutedRoutedEventArgs e)
     {
       ArrayList sorted = (ArrayList)SelectedItems.Clone();
-      sorted.Sort(new IItemComparer(ItemVerticalCenterComparer));
+      sorted.Sort(new ItemComparerAdapter(ItemVerticalCenterComparer));
 
       if (sorted.Count < 3)
         return;
@@ -894,10 +894,10 @@ namespace MELVEBEX
       DesignerItem Item { get; }
     }
 
-    protected class LogUndoOwneredPropChange : LogUndoPropChange, LogUndoOwnerItem
+    protected class LogUndoOwnedPropChange : LogUndoPropChange, LogUndoOwnerItem
     {
       public DesignerItem Item { get; protected set; }
-      public LogUndoOwneredPropChange(DependencyObject obj, DependencyProperty prop, object oldValue, object newValue, DesignerItem ownerItem)
+      public LogUndoOwnedPropChange(DependencyObject obj, DependencyProperty prop, object oldValue, object newValue, DesignerItem ownerItem)
         : base(obj, prop, oldValue, newValue)
       {
         Item = ownerItem;

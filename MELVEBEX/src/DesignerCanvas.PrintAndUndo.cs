@@ -688,7 +688,7 @@ namespace MELVEBEX
                     logUndoChangesChain.Add(logUndoCurrChanges);
                     logUndoCurrEditIndex++;
                     // remove exceed info
-                    if(logUndoCurrEditIndex > logUndoChainCapability)
+                    if(logUndoCurrEditIndex > logUndoChainCapacity)
                     {
                         if(logUndoCurrSavedIndex == 0)
                             logUndoCurrSavedIndex = -1;
@@ -846,7 +846,7 @@ namespace MELVEBEX
             if(StartLogUndoInfo())
             {
                 // The owning item is stored with the change so undo can find the item to refresh.
-                AddLogUndoItem(new LogUndoOwneredPropChange(itemData, DataProperty.DataValueProperty, oldValue, curValue, item));
+                AddLogUndoItem(new LogUndoOwnedPropChange(itemData, DataProperty.DataValueProperty, oldValue, curValue, item));
             }
             return true;
         }

@@ -316,7 +316,7 @@ namespace MELVEBEX
         {
             // Sorts a shallow copy, so the selection order in SelectedItems is left as it is.
             ArrayList items = (ArrayList)SelectedItems.Clone();
-            items.Sort(new IItemComparer(ItemZOrderComparer));
+            items.Sort(new ItemComparerAdapter(ItemZOrderComparer));
 
             return items;
         }

@@ -686,7 +686,7 @@ namespace MELVEBEX
 		protected PrintJobSetting lastPrintJobSetting = null;
 
 		protected ArrayList logUndoCurrChanges = null;
-		protected const int logUndoChainCapability = int.MaxValue;  // 無限次 unDo
+		protected const int logUndoChainCapacity = int.MaxValue;  // 無限次 unDo
 		protected int logUndoCurrSavedIndex = -1;
 		protected int logUndoCurrEditIndex = -1;
 		protected Dictionary<DesignerItem, ItemDraggingChangedInfo> logUndoDraggingItems =

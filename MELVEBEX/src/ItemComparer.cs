@@ -10,11 +10,11 @@ namespace MELVEBEX
     /// <summary>
     /// Lets an ItemComparer sort an ArrayList of DesignerItems.
     /// </summary>
-    public class IItemComparer : IComparer
+    public class ItemComparerAdapter : IComparer
     {
         private ItemComparer comparer;
 
-        public IItemComparer(ItemComparer comparer)
+        public ItemComparerAdapter(ItemComparer comparer)
         {
             this.comparer = comparer;
         }
