@@ -674,7 +674,7 @@ namespace MELVEBEX
                     ctrl.SetFontSize(fontSize, ref size);
                     if (size.HasValue)
                     {
-                        UpdateItemSize_NR(item, size.Value.Width, size.Value.Height);
+                        UpdateItemSizeUnrotated(item, size.Value.Width, size.Value.Height);
                         bAdjust = false;
                     }
                 }

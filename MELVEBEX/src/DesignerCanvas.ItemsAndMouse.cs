@@ -463,7 +463,7 @@ namespace MELVEBEX
             data.ApplyShownData(itemData.ShownValue, ref size);
             if (updateSize && size != null)
             {
-                UpdateItemSize_NR(item, size.Value.Width, size.Value.Height);
+                UpdateItemSizeUnrotated(item, size.Value.Width, size.Value.Height);
             }
             return true;
         }
@@ -623,7 +623,7 @@ namespace MELVEBEX
             return null;
         }
 
-        protected void UpdateItemSize_NR(DesignerItem item, double width, double height)
+        protected void UpdateItemSizeUnrotated(DesignerItem item, double width, double height)
         {
             Size size = new Size(width, height);
             // The size from the content is in its own unrotated axes. It is swapped into canvas
